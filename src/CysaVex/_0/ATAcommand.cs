@@ -646,10 +646,11 @@ namespace CysaVex._0
                 else
                     Interface = "Serial ATA";
 
-                low = bIdentify[172];
-                high = bIdentify[173];
-                // Bits of bytes 172-173 are tested from highest to lowest, and the first set one
-                // names the standard. If none is set, Standard stays as it was.
+                low = bIdentify[160];
+                high = bIdentify[161];
+                // Word 80 (bytes 160-161), the major version: bits are tested from highest to
+                // lowest, and the first set one names the standard. If none is set, Standard stays
+                // as it was.
                 if ((high & 0x8) == 0x8)
                 {
                     Standard = "ACS-4";
