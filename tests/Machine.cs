@@ -1,0 +1,80 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using CysaVex._0;
+
+namespace FlashMonitor.Tests
+{
+    /// <summary>
+    /// A fresh copy of the sample machine for each test (the stand-ins read it through
+    /// FLASHMONITOR_MACHINE), the shipped rules, and the views' private controls.
+    /// </summary>
+    static class Machine
+    {
+        public static string Path;
+
+        public static void Use(params string[] changes)
+        {
+            string text = File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.ini"));
+            // Each change is "SECTION.Key=value"; an empty value removes the key.
+            foreach (string change in changes)
+            {
+                Match m = Regex.Match(change, @"^([^.]+)\.([^=]+)=(.*)$");
+                string section = @"(\[" + Regex.Escape(m.Groups[1].Value) + @"\][^\[]*?)";
+                Regex key = new Regex(section + "^" + Regex.Escape(m.Groups[2].Value) + "=[^\n]*\n", RegexOptions.Multiline);
+                string line = m.Groups[3].Value == "" ? "" : m.Groups[2].Value + "=" + m.Groups[3].Value + "\n";
+                text = key.IsMatch(text) ? key.Replace(text, "$1" + line, 1) : text.Replace("[" + m.Groups[1].Value + "]\n", "[" + m.Groups[1].Value + "]\n" + line);
+            }
+            Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flashmonitor-" + Guid.NewGuid().ToString("N") + ".ini");
+            File.WriteAllText(Path, text);
+            Environment.SetEnvironmentVariable("FLASHMONITOR_MACHINE", Path);
+        }
+
+        public static Pelvanex Rules()
+        {
+            return Pelvanex.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pelvanex.xml"));
+        }
+
+        /// <summary>
+        /// A shown page of the size the views lay themselves out for.
+        /// </summary>
+        public static Panel Page()
+        {
+            Form form = new Form();
+            form.ClientSize = new Size(773, 445);
+            Panel page = new Panel();
+            page.Size = form.ClientSize;
+            form.Controls.Add(page);
+            form.Show();
+            return page;
+        }
+
+        public static T Field<T>(object view, string name)
+        {
+            return (T)view.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(view);
+        }
+
+        public static string Text(object view, string name)
+        {
+            return Field<Control>(view, name).Text;
+        }
+
+        /// <summary>
+        /// Disk Information over the machine, with the drive of the given serial chosen.
+        /// </summary>
+        public static DiskInfo DiskInfoOn(string serial)
+        {
+            DiskInfo diskInfo = new DiskInfo(Page(), Rules());
+            diskInfo.Reflash();
+            ComboBox list = Field<ComboBox>(diskInfo, "CB_DiskList");
+            for (int i = 0; i < list.Items.Count && diskInfo.SelectDisk.SN.Trim() != serial; i++)
+            {
+                list.SelectedIndex = i;
+            }
+            return diskInfo;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using CysaVex._0;
+using Xunit;
+
+namespace FlashMonitor.Tests
+{
+    public class SystemDetailsTests
+    {
+        [Fact]
+        public void SystemInfo_ShowsTheDescribedSystemAndDrives()
+        {
+            Machine.Use();
+            SystemInfo systemInfo = new SystemInfo(Machine.Page(), new SystemDetails(), Machine.Rules());
+            systemInfo.Reflash();
+            DataTable rows = Machine.Field<DataTable>(systemInfo, "Source");
+            string[] items = rows.Rows.Cast<DataRow>().Select(r => r[0] + "=" + r[1].ToString().Trim()).ToArray();
+            Assert.Equal(new[]
+            {
+                "Motherboard=Pelvanex Labs PLX-B660M Pro",
+                "BIOS=American Megatrends Inc. 2.10.1208",
+                "Processor=Intel(R) Core(TM) i5-12400 CPU @ 2.50GHz",
+                "OS=Microsoft Windows 10 Pro",
+                "Physical memory=16.00 GB",
+                "SATA Driver=Standard SATA AHCI Controller",
+                "SSD=Pelvanex PX500 M512",
+                "=Pelvanex PN700 T1024",
+                "=Pelvanex PX300 M128",
+                "=ACME Portable SSD 240G",
+            }, items.Take(10));
+            // A second refresh lists the drives once, not twice.
+            systemInfo.Reflash();
+            Assert.Equal(items.Length, rows.Rows.Count);
+        }
+
+        [Fact]
+        public void DiskInfo_ListsEveryDescribedDriveWithItsPartitions()
+        {
+            Machine.Use();
+            DiskInfo diskInfo = Machine.DiskInfoOn("PLX3A0000003");
+            ComboBox drives = Machine.Field<ComboBox>(diskInfo, "CB_DiskList");
+            Assert.Equal(new[] { "Pelvanex PX500 M512", "Pelvanex PN700 T1024", "Pelvanex PX300 M128", "ACME Portable SSD 240G" }, drives.Items.Cast<string>().Select(m => m.Trim()).Take(4));
+            Assert.Equal(new object[] { "E:" }, diskInfo.CB_PartitionList.Items.Cast<object>());
+        }
+    }
+}
