@@ -228,14 +228,15 @@ static void password_hex(const uint8_t *data, char *hex)
         sprintf(hex + 2 * i, "%02X", data[2 + i]);
 }
 
-/* One ATA command on drive d; data is the 512-byte transfer. Returns 0 where a drive aborts. */
+/* One ATA command on drive d; data is the 512-byte transfer (none for ERASE PREPARE). Returns 0
+ * where a drive aborts. */
 static int run_ata(const char *d, ata_command c, uint8_t *data)
 {
     machine m;
     char hex[65];
     int was_prepared = !strcmp(prepared, d), frozen, ready;
     prepared[0] = 0;
-    if (!machine_load(&m) || !data)
+    if (!machine_load(&m) || (!data && c.command != 0xF3))
         return 0;
     frozen = machine_num(&m, d, "Frozen", 0) != 0;
     ready = machine_num(&m, d, "Security", 0) && !frozen;
