@@ -19,7 +19,7 @@ namespace FlashMonitor.Tests
                 main.Show();
                 Assert.Equal("Pelvanex FlashMonitor v3.0", main.Text);
                 Assert.Equal(new[] { "Disk Information", "S.M.A.R.T.", "Health", "Tools", "System Details" }, main.Tabs.TabPages.Cast<TabPage>().Select(p => p.Text));
-                Assert.Equal(4, Machine.Field<ComboBox>(main.diskInfo, "CB_DiskList").Items.Count);
+                Assert.Equal(8, Machine.Field<ComboBox>(main.diskInfo, "CB_DiskList").Items.Count);
                 Assert.Equal("95.00", Machine.Text(main.health, "Value_Health"));
 
                 Machine.Field<ComboBox>(main.diskInfo, "CB_DiskList").SelectedIndex = 1;

@@ -1,7 +1,9 @@
 /* Stand-in for the drives behind kernel32's CreateFile / DeviceIoControl / CloseHandle and for
  * GetDiskFreeSpaceEx, preloaded into mono. Each drive of the machine description (machine.h)
  * computes its answers from its state there: IDENTIFY DEVICE, SMART data and thresholds, the
- * security feature set, NVMe identify and health log, its length and SCSI address. Buffers are
+ * security feature set, NVMe identify and health log, its length and SCSI address; an Intel RST
+ * controller (\\.\ScsiN:) answers CSMI and Intel NVMe pass-through requests for the drives behind
+ * it, and a JMicron bridge the NVMe commands of its two-step exchange. Buffers are
  * read with the layout the program marshals them in (a 64-bit mono: IntPtr fields are 8 bytes). */
 #define _GNU_SOURCE
 #include <stdint.h>
@@ -339,12 +341,164 @@ static uint8_t *at(uint8_t *buffer, unsigned size, intptr_t offset, unsigned len
     return offset >= 0 && (unsigned long)offset + length <= size ? buffer + offset : NULL;
 }
 
+static uint32_t le32(const uint8_t *b)
+{
+    return b[0] | b[1] << 8 | b[2] << 16 | (uint32_t)b[3] << 24;
+}
+
+/* The index-th word of a space-separated list, or 0 past the last. */
+static int nth(const char *list, int index, char *word, size_t size)
+{
+    char copy[512];
+    snprintf(copy, sizeof copy, "%s", list ? list : "");
+    for (char *save, *w = strtok_r(copy, " ,", &save); w; w = strtok_r(NULL, " ,", &save))
+        if (index-- == 0)
+        {
+            snprintf(word, size, "%s", w);
+            return 1;
+        }
+    return 0;
+}
+
+static void sas_address(const machine *m, const char *member, uint8_t *b)
+{
+    unsigned long long address = strtoull(machine_get(m, member, "SASAddress") ? machine_get(m, member, "SASAddress") : "0", NULL, 16);
+    for (int i = 0; i < 8; i++)
+        b[i] = (address >> (8 * (7 - i))) & 0xFF;
+}
+
+/* The NVMe admin command (opcode, CDW10) of an Intel or JMicron pass-through, into data. */
+static int nvme_admin(const machine *m, const char *d, unsigned opcode, uint32_t cdw10, uint8_t *data, unsigned length)
+{
+    uint8_t page[4096];
+    if (opcode == 0x06 && (cdw10 & 0xFF) == 1)
+        nvme_identify(m, d, page);
+    else if (opcode == 0x06 && (cdw10 & 0xFF) == 0)
+    {
+        memset(page, 0, sizeof page);
+        put_le(page, 8, machine_num(m, d, "Sectors", 0));
+        put_le(page + 8, 8, machine_num(m, d, "Sectors", 0));
+    }
+    else if (opcode == 0x02 && (cdw10 & 0xFF) == 2)
+        nvme_health(m, d, page);
+    else
+        return 0;
+    memcpy(data, page, length < sizeof page ? length : sizeof page);
+    return 1;
+}
+
+/* The NVMe command a JMicron bridge took in its request block (0xA1, 0x80), for the 0x82 read. */
+static char jmicron_drive[64];
+static unsigned jmicron_opcode;
+static uint32_t jmicron_cdw10;
+
+static int jmicron_control(const machine *m, const char *d, scsi_pass_through *spt, uint8_t *data, unsigned length)
+{
+    if (spt->Cdb[0] != 0xA1 || !data)
+        return 0;
+    if (spt->Cdb[1] == 0x80 && !memcmp(data, "NVME", 4))
+    {
+        snprintf(jmicron_drive, sizeof jmicron_drive, "%s", d);
+        jmicron_opcode = data[8];
+        jmicron_cdw10 = le32(data + 0x30);
+        return 1;
+    }
+    if (spt->Cdb[1] == 0x82 && !strcmp(jmicron_drive, d))
+    {
+        jmicron_drive[0] = 0;
+        return nvme_admin(m, d, jmicron_opcode, jmicron_cdw10, data, length);
+    }
+    return 0;
+}
+
+/* CSMI and Intel NVMe requests (IOCTL_SCSI_MINIPORT) on an Intel RST controller c: its RAID sets
+ * (RaidSetN), its PHYs with the drives attached (Phys), and its NVMe drives by path id. */
+static int miniport_control(const machine *m, const char *c, uint8_t *b, unsigned size)
+{
+    char member[64], key[32];
+    uint32_t control = size >= 28 ? le32(b + 16) : 0;
+    int i;
+    if (size >= 204 && !memcmp(b + 4, "CSMIALL ", 8) && control == 1)
+    {
+        put_string(b + 28, 81, "iaStorAC");
+        put_string(b + 109, 81, machine_get(m, c, "Name"));
+        return 1;
+    }
+    if (size >= 128 && !memcmp(b + 4, "CSMIARY ", 8) && control == 10)
+    {
+        for (i = 0; snprintf(key, sizeof key, "RaidSet%d", i) && machine_get(m, c, key); i++)
+            ;
+        put_le(b + 28, 4, i);
+        put_le(b + 32, 4, machine_num(m, c, "RaidMaxDrives", 0));
+        return 1;
+    }
+    if (size >= 64 && !memcmp(b + 4, "CSMIARY ", 8) && control == 11)
+    {
+        snprintf(key, sizeof key, "RaidSet%u", le32(b + 28));
+        if (!machine_get(m, c, key))
+            return 0;
+        for (i = 0; nth(machine_get(m, c, key), i, member, sizeof member) && 64 + 136 * (i + 1) <= (int)size; i++)
+        {
+            uint8_t *drive = b + 64 + 136 * i;
+            put_string(drive, 40, machine_get(m, member, "IdentifyModel"));
+            put_string(drive + 40, 8, machine_get(m, member, "Firmware"));
+            put_string(drive + 48, 40, machine_get(m, member, "Serial"));
+            sas_address(m, member, drive + 88);
+            drive[105] = 1;
+        }
+        b[43] = i;
+        return 1;
+    }
+    if (size >= 32 && !memcmp(b + 4, "CSMISAS ", 8) && control == 20)
+    {
+        for (i = 0; i < 32 && nth(machine_get(m, c, "Phys"), i, member, sizeof member) && 32 + 64 * (i + 1) <= (int)size; i++)
+        {
+            uint8_t *phy = b + 32 + 64 * i;
+            phy[20] = phy[28] = phy[56] = i;
+            phy[29] = 0x0A;
+            phy[36] = 1;
+            phy[39] = 0x01;
+            sas_address(m, member, phy + 48);
+        }
+        b[28] = i;
+        return 1;
+    }
+    if (size >= 676 && !memcmp(b + 4, "CSMISAS ", 8) && control == 25)
+    {
+        uint8_t address[8], *fis = b + 44;
+        ata_command command = { fis[2], fis[3], fis[12], fis[4], fis[5], fis[6] };
+        for (i = 0; nth(machine_get(m, c, "Phys"), i, member, sizeof member); i++)
+        {
+            sas_address(m, member, address);
+            if (b[28] == i && !memcmp(address, b + 32, 8) && run_ata(member, command, b + 164))
+            {
+                put_le(b + 160, 4, 512);
+                return 1;
+            }
+        }
+        return 0;
+    }
+    if (size >= 4260 && !memcmp(b + 4, "IntelNvm", 8) && control == 0xF0002808)
+    {
+        for (i = 0; i < m->count; i++)
+        {
+            const char *d = m->entries[i].section;
+            if (!strcasecmp(m->entries[i].key, "Bus") && !strcasecmp(m->entries[i].value, "RSTNVME") && is(m, d, "Controller", c)
+                && machine_num(m, d, "PathId", 0) == b[29])
+                return nvme_admin(m, d, le32(b + 32) & 0xFF, le32(b + 72), b + 164, 4096);
+        }
+    }
+    return 0;
+}
+
 /* The control code on drive d, on a system buffer that holds the input, as METHOD_BUFFERED. */
 static int drive_control(const char *d, uint32_t code, uint8_t *b, unsigned size)
 {
     machine m;
-    if (!machine_load(&m) || !machine_get(&m, d, "Bus"))
+    if (!machine_load(&m))
         return 0;
+    if (!machine_get(&m, d, "Bus"))
+        return code == IOCTL_SCSI_MINIPORT && miniport_control(&m, d, b, size);
     if (code == IOCTL_DISK_GET_LENGTH_INFO && size >= 8)
     {
         put_le(b, 8, machine_num(&m, d, "Sectors", 0) * 512);
@@ -372,6 +526,8 @@ static int drive_control(const char *d, uint32_t code, uint8_t *b, unsigned size
         ata_command c;
         if (is(&m, d, "Bus", "SAT") && sat_command(spt->Cdb, &c))
             return run_ata(d, c, at(b, size, spt->DataBufferOffset, 512));
+        if (is(&m, d, "Bus", "JMICRON"))
+            return jmicron_control(&m, d, spt, at(b, size, spt->DataBufferOffset, spt->DataTransferLength), spt->DataTransferLength);
         return 0;
     }
     if (code == IOCTL_STORAGE_QUERY_PROPERTY && is(&m, d, "Bus", "NVME") && size >= 48)
@@ -399,7 +555,17 @@ intptr_t CreateFile(const char *name, uint32_t access, uint32_t share, void *sec
     if (!name || strncmp(name, "\\\\.\\", 4) || !machine_load(&m))
         return INVALID_HANDLE;
     snprintf(section, sizeof section, "%s", name + 4);
-    if (!strncasecmp(section, "PHYSICALDRIVE", 13) ? !machine_get(&m, section, "Bus") : 1)
+    if (!strncasecmp(section, "Scsi", 4))
+    {
+        const char *controller = NULL;
+        for (int i = 0; (controller = machine_section_with(&m, "ScsiPort", i)); i++)
+            if (machine_num(&m, controller, "ScsiPort", 0) == strtoull(section + 4, NULL, 10) && section[strlen(section) - 1] == ':')
+                break;
+        if (!controller)
+            return INVALID_HANDLE;
+        snprintf(section, sizeof section, "%s", controller);
+    }
+    else if (strncasecmp(section, "PHYSICALDRIVE", 13) || !machine_get(&m, section, "Bus"))
         return INVALID_HANDLE;
     for (int i = 0; i < MAX_HANDLES; i++)
         if (!handles[i][0])
