@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -60,6 +62,34 @@ namespace FlashMonitor.Tests
         public static string Text(object view, string name)
         {
             return Field<Control>(view, name).Text;
+        }
+
+        /// <summary>
+        /// Calls a view's private event handler, as a click on its control does.
+        /// </summary>
+        public static void Click(object view, string handler)
+        {
+            view.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { null, EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Answers the next save dialogs with these paths, in order, as a user types and saves.
+        /// </summary>
+        public static void AnswerSaveDialogs(params string[] paths)
+        {
+            Queue<string> answers = new Queue<string>(paths);
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "DialogForm").ToArray())
+                {
+                    dialog.Controls.OfType<ComboBox>().Last(c => c.Text != "" && c.GetType() == typeof(ComboBox)).Text = answers.Dequeue();
+                    dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                    if (answers.Count == 0)
+                        timer.Stop();
+                }
+            };
+            timer.Start();
         }
 
         /// <summary>

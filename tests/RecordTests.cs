@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CysaVex._0;
+using Xunit;
+
+namespace FlashMonitor.Tests
+{
+    public class RecordTests
+    {
+        static string Record(ATACommand disk, string end)
+        {
+            string path = Path.Combine(Application.StartupPath, "data", disk.Model + "_" + disk.SN + end);
+            File.Delete(path);
+            return path;
+        }
+
+        [Fact]
+        public void Export_WritesTheSmartAndIdentifyTablesAsCsvWithoutExcel()
+        {
+            Machine.Use();
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            SMART smart = new SMART(Machine.Page(), Machine.Rules());
+            smart.Reflash(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
+
+            Machine.AnswerSaveDialogs(Path.Combine(folder, "SMART.xls"), Path.Combine(folder, "SMART.csv"));
+            Machine.Click(smart, "PB_SMART_Click");
+            Machine.AnswerSaveDialogs(Path.Combine(folder, "Identify.xls"), Path.Combine(folder, "Identify.csv"));
+            Machine.Click(smart, "PB_Identify_Click");
+
+            string[] table = File.ReadAllLines(Path.Combine(folder, "SMART.csv"));
+            Assert.Equal("ID,Attribute name,Threshold,Value,Worst,Status,Raw Data,Raw Hex", table[0]);
+            Assert.Contains("09,Power On Hours,0,1520,100,OK,00001520,000005F0", table);
+            string[] identify = File.ReadAllLines(Path.Combine(folder, "Identify.csv"));
+            Assert.Equal(new[] { "Item,Description", "Word 0: General configuration,0x0040" }, identify.Take(2));
+        }
+
+        [Fact]
+        public void Recording_WritesReadingsResumesAtTheNextStartAndExports()
+        {
+            Machine.Use();
+            ATACommand disk = Machine.DiskInfoOn("PLX5A0000001").SelectDisk;
+            string csv = Record(disk, "_Health.csv"), ini = Record(disk, "_Health.ini");
+            Health health = new Health(Machine.Page());
+            health.Reflash(disk);
+            health.CK_HMDB.Checked = true;
+
+            string[] lines = File.ReadAllLines(csv);
+            Assert.Equal("year,month,day,time,health,erase", lines[0]);
+            Assert.EndsWith(",95.00,150", lines[1]);
+            Assert.Equal(new[] { "1", "Erase= 150" }, File.ReadAllLines(ini).Where(l => !l.StartsWith("Today= ")));
+
+            Health next = new Health(Machine.Page());
+            next.Reflash(disk);
+            Assert.True(next.CK_HMDB.Checked);
+            Assert.Equal(3, File.ReadAllLines(csv).Length);
+
+            string export = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
+            Machine.AnswerSaveDialogs(export);
+            Machine.Click(next, "PB_HMDB_Click");
+            Assert.Equal(File.ReadAllLines(csv), File.ReadAllLines(Path.ChangeExtension(export, ".csv")));
+        }
+
+        [Fact]
+        public void Lifespan_IsTheEraseCountPerDaySinceRecordingStarted()
+        {
+            Machine.Use();
+            using (MainForm main = new MainForm())
+            {
+                main.Show();
+                ATACommand disk = main.diskInfo.SelectDisk;
+                string ini = Record(disk, "_Health.ini");
+                Record(disk, "_Health.csv");
+                main.Tabs.SelectedIndex = 2;
+                Assert.Equal("----", main.health.Value_Year.Text);
+
+                // Recording started ten days ago at 100 erases; the drive is at 150 now: 5 a day.
+                main.health.CK_HMDB.Checked = true;
+                File.WriteAllLines(ini, new[] { "1", "Today= " + DateTime.Now.AddDays(-10).Ticks, "Erase= 100" });
+                main.Tabs.SelectedIndex = 0;
+                main.Tabs.SelectedIndex = 2;
+                Assert.Equal(new[] { "1", "235" }, new[] { main.health.Value_Year.Text, main.health.Value_Day.Text });
+            }
+        }
+
+        [Fact]
+        public void AlertSettings_AreSavedPerDriveAndReadBack()
+        {
+            Machine.Use();
+            ATACommand disk = Machine.DiskInfoOn("PLX5A0000001").SelectDisk;
+            File.Delete(Path.Combine(Application.StartupPath, "data", "Pelvanex_" + disk.Model + "_" + disk.SN + ".ini"));
+            Tools tools = new Tools(Machine.Page());
+            tools.Reflash(disk);
+            Machine.Click(tools, "PB_Edit_Click");
+            tools.Enable_Alert.Checked = true;
+            tools.Value_TempAbove.Text = "158";
+            Machine.Click(tools, "PB_TempF_Click");
+            Machine.Click(tools, "PB_Save_Click");
+            Assert.False(tools.Value_TempAbove.Enabled);
+
+            Tools next = new Tools(Machine.Page());
+            next.Reflash(disk);
+            Assert.True(next.Enable_Alert.Checked);
+            Assert.Equal("158", next.Value_TempAbove.Text);
+            Assert.False(next.bUseTmpC);
+        }
+    }
+}
