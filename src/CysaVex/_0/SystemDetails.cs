@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Management;
 
 namespace CysaVex._0
@@ -8,35 +9,37 @@ namespace CysaVex._0
     /// </summary>
     class SystemDetails
     {
-        public string strMotherboard = "";
-        public string strBIOS = "";
-        public string strProcessor = "";
-        public string strOS = "";
-        public string strPhysicalMomory = "";
-        public string strSATADriver = "";
+        public string strMotherboard;
+        public string strBIOS;
+        public string strProcessor;
+        public string strOS;
+        public string strPhysicalMomory;
+        public string strSATADriver;
 
         public SystemDetails()
         {
-            foreach (ManagementObject mo in Instances("Win32_BaseBoard"))
-                strMotherboard = mo["Manufacturer"] + " " + mo["Product"];
-            foreach (ManagementObject mo in Instances("Win32_BIOS"))
-                strBIOS = mo["Manufacturer"] + " " + mo["SMBIOSBIOSVersion"];
-            foreach (ManagementObject mo in Instances("Win32_Processor"))
-                strProcessor = mo["Name"].ToString();
-            foreach (ManagementObject mo in Instances("Win32_OperatingSystem"))
-                strOS = mo["Caption"].ToString();
-            foreach (ManagementObject mo in Instances("Win32_ComputerSystem"))
-                strPhysicalMomory = (Convert.ToDouble(mo["TotalPhysicalMemory"]) / 1024 / 1024 / 1024).ToString("F") + " GB";
-            foreach (ManagementObject mo in Instances("Win32_IDEController"))
-                strSATADriver = mo["Name"].ToString();
+            strMotherboard = Read("Win32_BaseBoard", "Manufacturer", "Product");
+            strBIOS = Read("Win32_BIOS", "Manufacturer", "SMBIOSBIOSVersion");
+            strProcessor = Read("Win32_Processor", "Name");
+            strOS = Read("Win32_OperatingSystem", "Caption");
+            strPhysicalMomory = (Convert.ToDouble(Read("Win32_ComputerSystem", "TotalPhysicalMemory")) / 1024 / 1024 / 1024).ToString("F") + " GB";
+            strSATADriver = Read("Win32_IDEController", "Name");
         }
 
-        static ManagementObjectCollection Instances(string strClass)
+        /// <summary>
+        /// The properties of the class's instance joined by spaces; the last instance read wins.
+        /// </summary>
+        static string Read(string strClass, params string[] strProperties)
         {
+            string strValue = "";
             using (ManagementClass theClass = new ManagementClass(strClass))
             {
-                return theClass.GetInstances();
+                foreach (ManagementObject theInstance in theClass.GetInstances())
+                {
+                    strValue = string.Join(" ", strProperties.Select(p => Convert.ToString(theInstance[p])));
+                }
             }
+            return strValue;
         }
     }
 }
