@@ -599,6 +599,8 @@ int DeviceIoControl(intptr_t handle, uint32_t code, void *in, uint32_t in_size, 
     if (ok && out)
     {
         memcpy(out, system_buffer, out_size);
+        /* Mono marshals the two ref buffers as separate copies and copies both back into the one
+         * struct, so the input copy carries the answer too, whichever is copied back last. */
         if (in && in != out)
             memcpy(in, system_buffer, out_size);
     }
