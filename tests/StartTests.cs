@@ -29,22 +29,22 @@ namespace FlashMonitor.Tests
         }
 
         [Fact]
-        public void Alert_MailsWhenTheTemperatureIsAboveTheLimit()
+        public void Alert_MailsByTheLimitsOfTheDriveChosenAndLeavesUnsavedSettingsAlone()
         {
             Machine.Use();
             using (SmtpListener smtp = new SmtpListener())
             using (MainForm main = new MainForm())
             {
-                ATACommand disk = main.diskInfo.SelectDisk;
-                string settings = Path.Combine(Application.StartupPath, "data", "Pelvanex_" + disk.Model + "_" + disk.SN + ".ini");
-                File.WriteAllLines(settings, new[]
-                {
-                    "Alert= 1", "bUseTmpC= 1", "TempAbove= 30", "From= monitor@example.com", "To= admin@example.com",
-                    "Host= 127.0.0.1", "Port= " + smtp.Port, "SMTPS= 0"
-                });
+                main.Show();
+                ComboBox disks = Machine.Field<ComboBox>(main.diskInfo, "CB_DiskList");
+                string first = SaveSettings(main.diskInfo.SelectDisk, smtp.Port, "TempAbove= 30");
+                disks.SelectedIndex = 1;
+                string second = SaveSettings(main.diskInfo.SelectDisk, smtp.Port, "TempUnder= 99");
+                disks.SelectedIndex = 0;
                 main.Tabs.SelectedIndex = 3;
+                main.Tabs.SelectedIndex = 0;
+                disks.SelectedIndex = 1;
                 main.RefreshTimer_Tick(null, EventArgs.Empty);
-                File.Delete(settings);
 
                 Assert.True(smtp.Received.WaitOne(20000));
                 string mail = smtp.Data.ToString();
@@ -52,8 +52,29 @@ namespace FlashMonitor.Tests
                 string body = mail.Substring(mail.IndexOf("\n\n") + 2).Trim();
                 if (mail.Contains("Content-Transfer-Encoding: base64"))
                     body = Encoding.UTF8.GetString(Convert.FromBase64String(body));
-                Assert.Contains("DUT's temperature is above 30", body);
+                Assert.Contains("DUT's temperature is under 99", body);
+                Assert.DoesNotContain("above", body);
+
+                smtp.Dispose();
+                main.Tabs.SelectedIndex = 3;
+                Machine.Click(main.tools, "PB_Edit_Click");
+                main.tools.Value_TempAbove.Text = "45";
+                main.RefreshTimer_Tick(null, EventArgs.Empty);
+                File.Delete(first);
+                File.Delete(second);
+                Assert.Equal("45", main.tools.Value_TempAbove.Text);
             }
+        }
+
+        static string SaveSettings(ATACommand disk, int port, string limit)
+        {
+            string settings = Path.Combine(Application.StartupPath, "data", "Pelvanex_" + disk.Model + "_" + disk.SN + ".ini");
+            File.WriteAllLines(settings, new[]
+            {
+                "Alert= 1", "bUseTmpC= 1", limit, "From= monitor@example.com", "To= admin@example.com",
+                "Host= 127.0.0.1", "Port= " + port, "SMTPS= 0"
+            });
+            return settings;
         }
     }
 }

@@ -8,6 +8,8 @@ namespace CysaVex._0
     /// <summary>
     /// The main window: the five views on the pages of a TabControl. SMART, Health and Tools show
     /// the drive chosen in Disk Information; a timer refreshes once a minute and sends the alerts.
+    /// The alerts have a Tools of their own, never shown, that reads the settings saved for the
+    /// chosen drive at each tick, so what is being typed on the Tools page is left alone.
     /// </summary>
     class MainForm : Form
     {
@@ -16,6 +18,7 @@ namespace CysaVex._0
         public Health health;
         public Tools tools;
         public SystemInfo systemInfo;
+        Tools alerts = new Tools(new Panel());
         public TabControl Tabs = new TabControl();
         Timer RefreshTimer = new Timer();
 
@@ -94,13 +97,16 @@ namespace CysaVex._0
         internal void RefreshTimer_Tick(object sender, EventArgs e)
         {
             diskInfo.Reflash();
-            ReflashShown();
+            ReflashHealth();
+            if (Tabs.SelectedIndex != 2 && Tabs.SelectedIndex != 3)
+                ReflashShown();
+            alerts.Reflash(diskInfo.SelectDisk);
             if (diskInfo.SelectDisk.IsPelvanexDisk)
             {
-                string msg = tools.CheckValue(diskInfo.SelectDisk, diskInfo.CB_PartitionList, health.Value_Year.Text, health.Value_Day.Text);
+                string msg = alerts.CheckValue(diskInfo.SelectDisk, diskInfo.CB_PartitionList, health.Value_Year.Text, health.Value_Day.Text);
                 if (msg != "")
                 {
-                    tools.SendEmail(false, msg);
+                    alerts.SendEmail(false, msg);
                 }
             }
         }
