@@ -1,6 +1,5 @@
 // Stand-in for the CircularProgressBar control (no package of it is served here): a ring in
 // OuterColor with an arc in ProgressColor for Value out of 100, and the members DiskInfo sets.
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -13,14 +12,14 @@ namespace CircularProgressBar
         public int Value
         {
             get { return value; }
-            set { this.value = Math.Max(0, Math.Min(100, value)); Invalidate(); }
+            set { this.value = value; Invalidate(); }
         }
-        public int ProgressWidth { get; set; } = 10;
-        public Color InnerColor { get; set; } = Color.Transparent;
-        public Color ProgressColor { get; set; } = Color.Blue;
-        public Color OuterColor { get; set; } = Color.Gray;
-        public string SubscriptText { get; set; } = "";
-        public string SuperscriptText { get; set; } = "";
+        public int ProgressWidth { get; set; }
+        public Color InnerColor { get; set; }
+        public Color ProgressColor { get; set; }
+        public Color OuterColor { get; set; }
+        public string SubscriptText { get; set; }
+        public string SuperscriptText { get; set; }
         public Font SecondaryFont { get; set; }
         public Color SuperscriptColor { get; set; }
 
@@ -33,17 +32,6 @@ namespace CircularProgressBar
         protected override void OnPaint(PaintEventArgs e)
         {
             Rectangle ring = new Rectangle(ProgressWidth / 2, ProgressWidth / 2, Width - ProgressWidth - 1, Height - ProgressWidth - 1);
-            if (ring.Width <= 0 || ring.Height <= 0)
-            {
-                return;
-            }
-            if (InnerColor != Color.Transparent)
-            {
-                using (Brush inner = new SolidBrush(InnerColor))
-                {
-                    e.Graphics.FillEllipse(inner, ring);
-                }
-            }
             using (Pen outer = new Pen(OuterColor, ProgressWidth))
             using (Pen progress = new Pen(ProgressColor, ProgressWidth))
             {

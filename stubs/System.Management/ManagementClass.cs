@@ -2,7 +2,6 @@
 // the members the program calls and answers from the machine description, the INI file named by
 // FLASHMONITOR_MACHINE (stubs/machine.ini describes it), read anew at every query.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
@@ -45,7 +44,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObject : IDisposable
+    public class ManagementObject
     {
         readonly Dictionary<string, Dictionary<string, string>> ini;
         readonly Dictionary<string, string> section;
@@ -109,13 +108,9 @@ namespace System.Management
             }
             return new ManagementObjectCollection(found);
         }
-
-        public void Dispose()
-        {
-        }
     }
 
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection
     {
         readonly List<ManagementObject> items;
 
@@ -127,15 +122,6 @@ namespace System.Management
         public List<ManagementObject>.Enumerator GetEnumerator()
         {
             return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        public void Dispose()
-        {
         }
     }
 

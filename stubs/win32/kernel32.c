@@ -419,11 +419,7 @@ static int miniport_control(const machine *m, const char *c, uint8_t *b, unsigne
     uint32_t control = size >= 28 ? le32(b + 16) : 0;
     int i;
     if (size >= 204 && !memcmp(b + 4, "CSMIALL ", 8) && control == 1)
-    {
-        put_string(b + 28, 81, "iaStorAC");
-        put_string(b + 109, 81, machine_get(m, c, "Name"));
         return 1;
-    }
     if (size >= 128 && !memcmp(b + 4, "CSMIARY ", 8) && control == 10)
     {
         for (i = 0; snprintf(key, sizeof key, "RaidSet%d", i) && machine_get(m, c, key); i++)
@@ -441,12 +437,8 @@ static int miniport_control(const machine *m, const char *c, uint8_t *b, unsigne
         {
             uint8_t *drive = b + 64 + 136 * i;
             put_string(drive, 40, machine_get(m, member, "IdentifyModel"));
-            put_string(drive + 40, 8, machine_get(m, member, "Firmware"));
-            put_string(drive + 48, 40, machine_get(m, member, "Serial"));
             sas_address(m, member, drive + 88);
-            drive[105] = 1;
         }
-        b[43] = i;
         return 1;
     }
     if (size >= 32 && !memcmp(b + 4, "CSMISAS ", 8) && control == 20)
@@ -454,10 +446,7 @@ static int miniport_control(const machine *m, const char *c, uint8_t *b, unsigne
         for (i = 0; i < 32 && nth(machine_get(m, c, "Phys"), i, member, sizeof member) && 32 + 64 * (i + 1) <= (int)size; i++)
         {
             uint8_t *phy = b + 32 + 64 * i;
-            phy[20] = phy[28] = phy[56] = i;
-            phy[29] = 0x0A;
-            phy[36] = 1;
-            phy[39] = 0x01;
+            phy[28] = phy[56] = i;
             sas_address(m, member, phy + 48);
         }
         b[28] = i;
@@ -471,10 +460,7 @@ static int miniport_control(const machine *m, const char *c, uint8_t *b, unsigne
         {
             sas_address(m, member, address);
             if (b[28] == i && !memcmp(address, b + 32, 8) && run_ata(member, command, b + 164))
-            {
-                put_le(b + 160, 4, 512);
                 return 1;
-            }
         }
         return 0;
     }
@@ -506,11 +492,8 @@ static int drive_control(const char *d, uint32_t code, uint8_t *b, unsigned size
     }
     if (code == IOCTL_SCSI_GET_ADDRESS && size >= 8)
     {
-        put_le(b, 4, 8);
         b[4] = machine_num(&m, d, "SCSIPort", 0);
         b[5] = machine_num(&m, d, "PathId", 0);
-        b[6] = machine_num(&m, d, "TargetId", 0);
-        b[7] = 0;
         return 1;
     }
     if (code == IOCTL_ATA_PASS_THROUGH && is(&m, d, "Bus", "ATA") && size >= sizeof(ata_pass_through))
