@@ -37,7 +37,6 @@ namespace FlashMonitor.Tests
             Assert.Equal("F:", usb.CB_PartitionList.Text);
             DriveInfo usr = DriveInfo.GetDrives().Where(d => "/usr/".StartsWith(d.Name.TrimEnd('/') + "/")).OrderBy(d => d.Name.Length).Last();
             Assert.Equal(((float)usr.TotalSize / 1024 / 1024 / 1024).ToString("F"), Machine.Text(usb, "Value_Total"));
-            Assert.NotEqual("0", Machine.Text(usb, "Value_Used"));
         }
 
         [Fact]

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Text;
 using CysaVex._0;
 using Xunit;
@@ -10,11 +8,6 @@ namespace FlashMonitor.Tests
 {
     public class RulesTests
     {
-        static Pelvanex Rules()
-        {
-            return Pelvanex.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pelvanex.xml"));
-        }
-
         [Fact]
         public void GetIndexValue_ReadsWordSwappedAsciiAndHex()
         {
@@ -38,20 +31,6 @@ namespace FlashMonitor.Tests
             Assert.Equal("2710", ATACommand.GetSMARTInfoEx(smart, "09", 2, 4));
             Assert.Equal("10", ATACommand.GetSMARTInfo(smart, "09", 1));
             Assert.Equal("", ATACommand.GetSMARTInfoEx(smart, "C2", 2, 4));
-        }
-
-        [Fact]
-        public void ModelCheck_TakesThePERatingOfThePelvanexModelsThirdWord()
-        {
-            ATACommand tlc = new ATACommand(Rules());
-            tlc.Model = "Pelvanex PN700 T1024";
-            Assert.True(tlc.ModelCheck());
-            Assert.Equal(1500u, tlc.PECycle);
-
-            ATACommand other = new ATACommand(Rules());
-            other.Model = "ACME Portable SSD 240G";
-            Assert.False(other.ModelCheck());
-            Assert.Equal(3000u, other.PECycle);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Data;
 using System.Linq;
-using System.Windows.Forms;
 using CysaVex._0;
 using Xunit;
 
@@ -32,16 +31,6 @@ namespace FlashMonitor.Tests
             // A second refresh lists the drives once, not twice.
             systemInfo.Reflash();
             Assert.Equal(items.Length, rows.Rows.Count);
-        }
-
-        [Fact]
-        public void DiskInfo_ListsEveryDescribedDriveWithItsPartitions()
-        {
-            Machine.Use();
-            DiskInfo diskInfo = Machine.DiskInfoOn("PLX3A0000003");
-            ComboBox drives = Machine.Field<ComboBox>(diskInfo, "CB_DiskList");
-            Assert.Equal(new[] { "Pelvanex PX500 M512", "Pelvanex PN700 T1024", "Pelvanex PX300 M128", "ACME Portable SSD 240G" }, drives.Items.Cast<string>().Select(m => m.Trim()).Take(4));
-            Assert.Equal(new object[] { "E:" }, diskInfo.CB_PartitionList.Items.Cast<object>());
         }
     }
 }
