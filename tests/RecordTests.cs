@@ -42,9 +42,12 @@ namespace FlashMonitor.Tests
             Machine.Use();
             ATACommand disk = Machine.DiskInfoOn("PLX5A0000001").SelectDisk;
             string csv = Record(disk, "_Health.csv"), ini = Record(disk, "_Health.ini");
+            string[] features = disk.Features.ToArray();
             Health health = new Health(Machine.Page());
             health.Reflash(disk);
             health.CK_HMDB.Checked = true;
+            // The reading re-reads the drive, which lists its features once, as before.
+            Assert.Equal(features, disk.Features);
 
             string[] lines = File.ReadAllLines(csv);
             Assert.Equal("year,month,day,time,health,erase", lines[0]);

@@ -481,9 +481,10 @@ namespace CysaVex._0
             }
 
             // The CSMI or JMicron branches may have changed iInterFace, so it decides here which
-            // buffer layout is parsed.
+            // buffer layout is parsed. The parse lists the features anew.
             if (IsHasATA)
             {
+                Features.Clear();
                 if (iInterFace == INTERCACE_NVMe)
                 {
                     GetNVMeInfo();
