@@ -28,7 +28,16 @@ namespace FlashMonitor.Tests
 
         void Serve()
         {
-            using (TcpClient client = listener.AcceptTcpClient())
+            TcpClient accepted;
+            try
+            {
+                accepted = listener.AcceptTcpClient();
+            }
+            catch (SocketException)
+            {
+                return; // stopped with no mail sent
+            }
+            using (TcpClient client = accepted)
             using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
             using (StreamWriter writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" })
             {
