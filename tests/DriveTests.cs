@@ -59,6 +59,14 @@ namespace FlashMonitor.Tests
 
             smart.Reflash(Machine.DiskInfoOn("ACM000000004").SelectDisk);
             Assert.True(Machine.Field<Panel>(smart, "NotCervozdisk").Visible);
+
+            // Rules without an entry for the NVMe controller: no attributes, the identify table all the same.
+            Pelvanex rules = Machine.Rules();
+            rules.Controllers.RemoveAll(c => c.Value == "NVMe");
+            SMART unmatched = new SMART(Machine.Page(), rules);
+            unmatched.Reflash(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
+            Assert.Empty(((DataTable)Machine.Field<DataGridView>(unmatched, "DGV_SMART").DataSource).Rows);
+            Assert.Equal("PLX7N0000002", ((DataTable)Machine.Field<DataGridView>(unmatched, "DGV_Identify").DataSource).Rows[2][1].ToString().Trim());
         }
 
         [Fact]

@@ -583,8 +583,8 @@ namespace CysaVex._0
             DT.Columns.Add("Raw Hex");
 
 
-            // If no entry matches, this default Controller is used. The ATA branch then adds no
-            // rows when its SMARTS list is null.
+            // If no entry matches, this default Controller is used. Neither branch then adds rows,
+            // as its SMARTS list is null.
             Controller Ctrler = new Controller();
 
             foreach (Controller tmpCtrler in PelvanexSMART.Controllers)
@@ -618,7 +618,7 @@ namespace CysaVex._0
             {
 
                 // The NVMe path reads the SMART/health buffer at each entry's StartBit and Length.
-                if (tmpCommand.iInterFace == ATACommand.INTERCACE_NVMe)
+                if (tmpCommand.iInterFace == ATACommand.INTERCACE_NVMe && Ctrler.SMARTS != null)
                 {
                     for (int i = 0; i < Ctrler.SMARTS.Count; i++)
                     {
