@@ -63,6 +63,10 @@ namespace FlashMonitor.Tests
                 File.Delete(first);
                 File.Delete(second);
                 Assert.Equal("45", main.tools.Value_TempAbove.Text);
+
+                // A limit that is no number is passed over; the others still alert.
+                main.tools.Value_TempAbove.Text = "4O";
+                Assert.Contains("DUT's temperature is under 99", main.tools.CheckValue(main.diskInfo.SelectDisk, main.diskInfo.CB_PartitionList, "----", "---"));
             }
         }
 

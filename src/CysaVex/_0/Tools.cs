@@ -559,6 +559,16 @@ namespace CysaVex._0
         }
 
         /// <summary>
+        /// A limit or a reading as a number; NaN for text that is none (a limit typed wrong, the
+        /// "--" of a drive without temperature), so no comparison with it holds.
+        /// </summary>
+        static float ValueOf(string strValue)
+        {
+            float fValue;
+            return float.TryParse(strValue, out fValue) ? fValue : float.NaN;
+        }
+
+        /// <summary>
         /// 2.DriverClass的Check Value條件，匯傳入各Value，回傳成文字錯誤訊息
         /// </summary>
         public string CheckValue(ATACommand tmpATA,ComboBox tmpPartition,string LifeYear,string LifeDay)
@@ -572,14 +582,14 @@ namespace CysaVex._0
                     {
                         if (bUseTmpC == true)
                         {
-                            if (float.Parse(tmpATA.C_Temperature) > float.Parse(Value_TempAbove.Text))
+                            if (ValueOf(tmpATA.C_Temperature) > ValueOf(Value_TempAbove.Text))
                             {
                                 tmp += "DUT's temperature is above " + (Value_TempAbove.Text + "℃ ( Current is " + tmpATA.C_Temperature + "℃\r\n");
                             }
                         }
                         else
                         {
-                            if (float.Parse(tmpATA.F_Temperature) > float.Parse(Value_TempAbove.Text))
+                            if (ValueOf(tmpATA.F_Temperature) > ValueOf(Value_TempAbove.Text))
                             {
                                 tmp += "DUT's temperature is above " + (Value_TempAbove.Text + "℉ ( Current is  " + tmpATA.F_Temperature + "℉\r\n");
                             }
@@ -590,14 +600,14 @@ namespace CysaVex._0
                     {
                         if (bUseTmpC == true)
                         {
-                            if (float.Parse(tmpATA.C_Temperature) < float.Parse(Value_TempUnder.Text))
+                            if (ValueOf(tmpATA.C_Temperature) < ValueOf(Value_TempUnder.Text))
                             {
                                 tmp += "DUT's temperature is under " + (Value_TempUnder.Text + "℃ ( Current is " + tmpATA.C_Temperature + "℃\r\n");
                             }
                         }
                         else
                         {
-                            if (float.Parse(tmpATA.F_Temperature) < float.Parse(Value_TempUnder.Text))
+                            if (ValueOf(tmpATA.F_Temperature) < ValueOf(Value_TempUnder.Text))
                             {
                                 tmp += "DUT's temperature is under " + (Value_TempUnder.Text + "℉ ( Current is  " + tmpATA.F_Temperature + "℉\r\n");
                             }
@@ -622,18 +632,18 @@ namespace CysaVex._0
                         }
                         UInt64 UsedBytes = TotalFreeBytes - TotalUsedBytes;
                         TotalUsedBytes = TotalFreeBytes - UsedBytes;
-                        if (TotalUsedBytes < UInt64.Parse(Value_Capacity.Text) * 1024 * 1024 * 1024)
+                        if (TotalUsedBytes < ValueOf(Value_Capacity.Text) * 1024 * 1024 * 1024)
                         {
                             tmp += "DUT's Capacity is under " + (Value_Capacity.Text + "GB (Current is " + (TotalUsedBytes / 1024 / 1024 / 1024).ToString("F") + "GB\r\n");
                         }
                     }
                     #endregion
 
-                    if (Value_Health.Text != "" && float.Parse(tmpATA.Health) < float.Parse(Value_Health.Text))
+                    if (Value_Health.Text != "" && ValueOf(tmpATA.Health) < ValueOf(Value_Health.Text))
                     {
                         tmp += "DUT's Health is under " + (Value_Health.Text + "% (Current is " + tmpATA.Health + "%\r\n");
                     }
-                    if (Value_LifeYear.Text != "" && LifeYear != "----" && float.Parse(LifeYear) < float.Parse(Value_LifeYear.Text))
+                    if (Value_LifeYear.Text != "" && LifeYear != "----" && ValueOf(LifeYear) < ValueOf(Value_LifeYear.Text))
                     {
                         tmp += "Lifespan Estimation" + (LifeYear + " Year " + LifeDay + " Day Under");
                         if (Value_LifeYear.Text == "" && Value_LifeDays.Text != "")
@@ -649,7 +659,7 @@ namespace CysaVex._0
                             tmp += Value_LifeYear.Text + " Year " + Value_LifeDays.Text + " Day\r\n";
                         }
                     }
-                    if (Value_LifeDays.Text != "" && LifeDay != "---" && float.Parse(LifeDay) < float.Parse(Value_LifeDays.Text))
+                    if (Value_LifeDays.Text != "" && LifeDay != "---" && ValueOf(LifeDay) < ValueOf(Value_LifeDays.Text))
                     {
                         tmp += "Lifespan Estimation" + (LifeYear + " Year " + LifeDay + " Day Under");
                         if (Value_LifeYear.Text == "" && Value_LifeDays.Text != "")
@@ -671,21 +681,21 @@ namespace CysaVex._0
                         TimeSpan tsTime = new TimeSpan(Ticks);
                         if (Value_ReflashTime.Text == "Days")
                         {
-                            if (tsTime.Days > int.Parse(Value_Reflash.Text))
+                            if (tsTime.Days > ValueOf(Value_Reflash.Text))
                             {
                                 tmp += "Reflash time is up";
                             }
                         }
                         else if (Value_ReflashTime.Text == "Months")
                         {
-                            if (tsTime.Days / 30 > int.Parse(Value_Reflash.Text))
+                            if (tsTime.Days / 30 > ValueOf(Value_Reflash.Text))
                             {
                                 tmp += "Reflash time is up";
                             }
                         }
                         else
                         {
-                            if (tsTime.Days / 365 > int.Parse(Value_Reflash.Text))
+                            if (tsTime.Days / 365 > ValueOf(Value_Reflash.Text))
                             {
                                 tmp += "Reflash time is up";
                             }
