@@ -251,6 +251,8 @@ namespace CysaVex._0
                 st.FileName = "Health.xls";
                 if (st.ShowDialog() == DialogResult.OK)
                 {
+                    Excel.Application excelApp = null;
+                    StreamReader sr = null;
                     try
                     {
                         KillExcel();
@@ -258,13 +260,13 @@ namespace CysaVex._0
                         // existing file and raises no prompt.
                         if (File.Exists(st.FileName)) File.Delete(st.FileName);
 
-                        Excel.Application excelApp = new Excel.Application();
+                        excelApp = new Excel.Application();
                         excelApp.Visible = false;excelApp.DisplayAlerts = false;
 
                         Excel._Workbook workbookData = excelApp.Workbooks.Add(System.Type.Missing);
                         Excel._Worksheet worksheetData = (Excel._Worksheet)workbookData.Worksheets[1];
                         worksheetData.Name = "Health";
-                        StreamReader sr = new StreamReader(File.Open(strHealthCSVPath, FileMode.Open));
+                        sr = new StreamReader(File.Open(strHealthCSVPath, FileMode.Open));
                         int i = 0;
                         while (!sr.EndOfStream)
                         {
@@ -284,6 +286,10 @@ namespace CysaVex._0
                     }
                     catch
                     {
+                        // A failure part way leaves the record open and Excel running: both are let
+                        // go before the record is copied.
+                        if (sr != null) sr.Close();
+                        if (excelApp != null) excelApp.Quit();
                         string m_strEx=st.FileName;
                         if (Path.GetExtension(st.FileName)==".xls")
                         {
