@@ -149,6 +149,7 @@ namespace CysaVex._0
         /// </summary>
         private void PB_Identify_Click(object sender, EventArgs e)
         {
+            Excel.Application xlApp = null;
             try
             {
                 SaveFileDialog saveDialog = new SaveFileDialog();
@@ -168,7 +169,6 @@ namespace CysaVex._0
                         System.IO.File.Delete(saveDialog.FileName);
                     }
 
-                    Excel.Application xlApp;
                     // The instance is created from its class ID and cast to Excel.Application. If
                     // that class is not registered, this throws and control moves to the CSV
                     // fallback.
@@ -201,7 +201,8 @@ namespace CysaVex._0
                     }
 
                     xlWorkBook.SaveAs(saveDialog.FileName, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, Excel.XlSaveAsAccessMode.xlNoChange, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
-                    // The workbook is closed and Excel quit only when every step above succeeded.
+                    // The workbook is closed and Excel quit here when every step above succeeded,
+                    // else the catch quits Excel.
                     xlWorkBook.Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);
                     xlApp.Quit();
                 }
@@ -210,7 +211,8 @@ namespace CysaVex._0
             catch
             {
                 // This handles any failure in the Excel path, including one after the workbook was
-                // partly written.
+                // partly written, so a hidden Excel started here is quit first.
+                if (xlApp != null) xlApp.Quit();
                 SaveFileDialog saveDialog2 = new SaveFileDialog();
                 saveDialog2.Title = "Select file";
                 saveDialog2.InitialDirectory = ".\\";
@@ -287,7 +289,7 @@ namespace CysaVex._0
 
         /// <summary>
         /// Writes the SMART grid to a new workbook at FileName. Exceptions are not caught here and
-        /// reach PB_SMART_Click.
+        /// reach PB_SMART_Click; Excel, once started, is quit either way.
         /// </summary>
         void SMARTSaveExcelVer(string FileName)
         {
@@ -301,30 +303,36 @@ namespace CysaVex._0
             Excel.Application xlApp;
             xlApp = (Excel.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
 
-            xlApp.Visible = false;
-            xlApp.DisplayAlerts = false;
-            var xlWorkBook = xlApp.Workbooks.Add();
-
-            var xlWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)xlWorkBook.Worksheets[1];
-            xlWorkSheet.Name = "S.M.A.R.T.";
-
-            //將data內容寫入Excel檔內
-            for (int i = 0; i < DGV_SMART.ColumnCount; i++)
+            try
             {
-                xlWorkSheet.Cells[1, i + 1] = DGV_SMART.Columns[i].HeaderText;
+                xlApp.Visible = false;
+                xlApp.DisplayAlerts = false;
+                var xlWorkBook = xlApp.Workbooks.Add();
 
-            }
-            for (int j = 0; j < DGV_SMART.RowCount; j++)
-            {
-                for (int k = 0; k < DGV_SMART.ColumnCount; k++)
+                var xlWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)xlWorkBook.Worksheets[1];
+                xlWorkSheet.Name = "S.M.A.R.T.";
+
+                //將data內容寫入Excel檔內
+                for (int i = 0; i < DGV_SMART.ColumnCount; i++)
                 {
-                    xlWorkSheet.Cells[j + 2, k + 1] = DGV_SMART.Rows[j].Cells[k].Value.ToString();
-                }
-            }
+                    xlWorkSheet.Cells[1, i + 1] = DGV_SMART.Columns[i].HeaderText;
 
-            xlWorkBook.SaveAs(FileName, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, Excel.XlSaveAsAccessMode.xlNoChange, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
-            xlWorkBook.Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);
-            xlApp.Quit();
+                }
+                for (int j = 0; j < DGV_SMART.RowCount; j++)
+                {
+                    for (int k = 0; k < DGV_SMART.ColumnCount; k++)
+                    {
+                        xlWorkSheet.Cells[j + 2, k + 1] = DGV_SMART.Rows[j].Cells[k].Value.ToString();
+                    }
+                }
+
+                xlWorkBook.SaveAs(FileName, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, Excel.XlSaveAsAccessMode.xlNoChange, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
+                xlWorkBook.Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);
+            }
+            finally
+            {
+                xlApp.Quit();
+            }
         }
 
         /// <summary>
