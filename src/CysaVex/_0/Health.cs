@@ -225,13 +225,14 @@ namespace CysaVex._0
             CB_HMDB.SelectedIndex = 0;
         }
         /// <summary>
-        /// Ends the first process named EXCEL and no others, whichever workbook it holds.
+        /// Ends the first process named EXCEL that shows no window, as an export's hidden Excel,
+        /// and no others, whichever workbook it holds; a user's Excel is left alone.
         /// </summary>
         void KillExcel()
         {
             foreach (System.Diagnostics.Process p in System.Diagnostics.Process.GetProcesses())
             {
-                if (p.ProcessName == "EXCEL")
+                if (p.ProcessName == "EXCEL" && p.MainWindowHandle == IntPtr.Zero)
                 {
                     p.Kill(); break;
                 }

@@ -161,7 +161,7 @@ namespace CysaVex._0
                 if (saveDialog.ShowDialog() == DialogResult.OK)
                 {
                     // This runs before the new Excel instance is created and ends at most one
-                    // running Excel process.
+                    // hidden Excel process.
                     KillExcel();
                     //存在，先刪除舊檔
                     if (System.IO.File.Exists(saveDialog.FileName))
@@ -272,14 +272,15 @@ namespace CysaVex._0
         }
 
         /// <summary>
-        /// Ends the first process named exactly "EXCEL" (a case-sensitive match) and stops. Kill
-        /// does not let that process save its work.
+        /// Ends the first process named exactly "EXCEL" (a case-sensitive match) that shows no
+        /// window, as an export's hidden Excel, and stops; a user's Excel is left alone. Kill does
+        /// not let that process save its work.
         /// </summary>
         private void KillExcel()
         {
             foreach (Process P in Process.GetProcesses())
             {
-                if (P.ProcessName == "EXCEL")
+                if (P.ProcessName == "EXCEL" && P.MainWindowHandle == IntPtr.Zero)
                 {
                     P.Kill();
                     break;
