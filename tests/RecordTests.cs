@@ -63,6 +63,14 @@ namespace FlashMonitor.Tests
             Machine.AnswerSaveDialogs(export);
             Machine.Click(next, "PB_HMDB_Click");
             Assert.Equal(File.ReadAllLines(csv), File.ReadAllLines(Path.ChangeExtension(export, ".csv")));
+
+            // Another disk, whose recording is off, shows the box cleared and records nothing.
+            ATACommand other = Machine.DiskInfoOn("PLX3A0000003").SelectDisk;
+            string otherCsv = Record(other, "_Health.csv");
+            File.WriteAllLines(Record(other, "_Health.ini"), new[] { "0" });
+            next.Reflash(other);
+            Assert.False(next.CK_HMDB.Checked);
+            Assert.False(File.Exists(otherCsv));
         }
 
         [Fact]

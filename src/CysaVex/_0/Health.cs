@@ -672,9 +672,9 @@ namespace CysaVex._0
             }
             else
             {
+                bool blHmm = false; DateTicks = 0;gErase="";
                 if (File.Exists(strHealthIniPath))
                 {
-                    bool blHmm = false; DateTicks = 0;gErase="";
                     StreamReader sr = new StreamReader(File.Open(strHealthIniPath, FileMode.Open));
                     while (!sr.EndOfStream)
                     {
@@ -706,13 +706,19 @@ namespace CysaVex._0
                         }
                     }
                     sr.Close();
-                    if (blHmm)
-                    {
-                        // Setting Checked raises CheckedChanged only when the box was unchecked.
-                        // That runs the write path, which appends a fresh reading, replaces
-                        // DateTicks and gErase with current values, and redraws the chart.
-                        CK_HMDB.Checked = true;
-                    }        
+                }
+                if (blHmm)
+                {
+                    // Setting Checked raises CheckedChanged only when the box was unchecked.
+                    // That runs the write path, which appends a fresh reading, replaces
+                    // DateTicks and gErase with current values, and redraws the chart.
+                    CK_HMDB.Checked = true;
+                }
+                else
+                {
+                    // A disk not recording, or never recorded, clears the box that another disk
+                    // left checked; bTest keeps that from writing this disk's ini.
+                    bTest = true; CK_HMDB.Checked = false; bTest = false;
                 }
             }
         }
