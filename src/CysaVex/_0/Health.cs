@@ -403,8 +403,10 @@ namespace CysaVex._0
                     Value_EraseCount.Text = tmpCommand.Erase;
                 }
                 // The ini is loaded last, so a stored "1" can switch recording on and, through
-                // CK_HMDB_CheckedChanged, append a reading for this disk.
+                // CK_HMDB_CheckedChanged, append a reading for this disk. The chart is then drawn
+                // from this disk's record, also when the box stayed checked.
                 RW_Health_Value(false);
+                DrawHMDB();
             }
             else
             {
@@ -554,7 +556,12 @@ namespace CysaVex._0
                     }
                 }
                 sr.Close();
-            }                        
+            }
+            else
+            {
+                // No record yet: no points, rather than those of the disk shown before.
+                DataCount = 0;
+            }
         }
         /// <summary>
         /// Folds one CSV row into the rolling chart window. iIndex1 and iIndex2 pick the two
