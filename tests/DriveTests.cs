@@ -37,6 +37,15 @@ namespace FlashMonitor.Tests
             Assert.Equal("F:", usb.CB_PartitionList.Text);
             DriveInfo usr = DriveInfo.GetDrives().Where(d => "/usr/".StartsWith(d.Name.TrimEnd('/') + "/")).OrderBy(d => d.Name.Length).Last();
             Assert.Equal(((float)usr.TotalSize / 1024 / 1024 / 1024).ToString("F"), Machine.Text(usb, "Value_Total"));
+
+            // The drive shown is removed: the first drive left is shown, with its partition.
+            DiskInfo removed = Machine.DiskInfoOn("PLX7N0000002");
+            File.WriteAllText(Machine.Path, File.ReadAllText(Machine.Path).Replace("[PHYSICALDRIVE1]", "[REMOVED]"));
+            removed.Reflash();
+            Assert.Equal("PLX5A0000001", removed.SelectDisk.SN.Trim());
+            Assert.Equal(Shown(Machine.DiskInfoOn("PLX5A0000001")), Shown(removed));
+            Assert.Equal(new object[] { "C:" }, removed.CB_PartitionList.Items.Cast<object>());
+            Assert.Equal("C:", removed.CB_PartitionList.Text);
         }
 
         [Fact]

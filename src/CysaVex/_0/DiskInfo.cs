@@ -190,6 +190,12 @@ namespace CysaVex._0
                 Value_Used.Text = "0";
                 Value_Total.Text = "0";
             }
+            else if (NowDIndex == 0)
+            {
+                // The drive chosen before is gone, so the first listed drive is chosen: this
+                // raises CB_DiskList_SelectedIndexChanged, which shows it and its partitions.
+                CB_DiskList.SelectedIndex = 0;
+            }
             else
             {
                 // NowDIndex is one-based, so subtract one. If the index changes, this raises
