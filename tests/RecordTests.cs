@@ -100,13 +100,15 @@ namespace FlashMonitor.Tests
         {
             Machine.Use();
             ATACommand disk = Machine.DiskInfoOn("PLX5A0000001").SelectDisk;
-            File.Delete(Path.Combine(Application.StartupPath, "data", "Pelvanex_" + disk.Model + "_" + disk.SN + ".ini"));
+            string settings = Path.Combine(Application.StartupPath, "data", "Pelvanex_" + disk.Model + "_" + disk.SN + ".ini");
+            File.Delete(settings);
             Tools tools = new Tools(Machine.Page());
             tools.Reflash(disk);
             Machine.Click(tools, "PB_Edit_Click");
             tools.Enable_Alert.Checked = true;
             tools.Value_TempAbove.Text = "158";
             Machine.Click(tools, "PB_TempF_Click");
+            Machine.Field<TextBox>(tools, "Value_Password").Text = "mail pass 7";
             Machine.Click(tools, "PB_Save_Click");
             Assert.False(tools.Value_TempAbove.Enabled);
 
@@ -115,6 +117,13 @@ namespace FlashMonitor.Tests
             Assert.True(next.Enable_Alert.Checked);
             Assert.Equal("158", next.Value_TempAbove.Text);
             Assert.False(next.bUseTmpC);
+
+            // The password is saved protected, and a file saved with it as typed still reads.
+            Assert.Equal("mail pass 7", Machine.Text(next, "Value_Password"));
+            Assert.DoesNotContain("mail pass 7", File.ReadAllText(settings));
+            File.WriteAllLines(settings, new[] { "Password= typed pass" });
+            next.Reflash(disk);
+            Assert.Equal("typed pass", Machine.Text(next, "Value_Password"));
         }
     }
 }

@@ -5,6 +5,8 @@ using System.IO;
 using System.Net.NetworkInformation;
 using System.Net;
 using System.Net.Mail;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 
 namespace CysaVex._0
@@ -857,7 +859,8 @@ namespace CysaVex._0
                 SaveFile.WriteLine("Host= " + Value_Host.Text);
                 SaveFile.WriteLine("Port= " + Value_Port.Text);
                 SaveFile.WriteLine("ID= " + Value_ID.Text);
-                SaveFile.WriteLine("Password= " + Value_Password.Text);
+                // The password is kept protected for this Windows user (DPAPI), not as typed.
+                SaveFile.WriteLine("Password= " + Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Value_Password.Text), null, DataProtectionScope.CurrentUser)));
                 if (Enable_SMTPS.Checked == true)
                 {
                     SaveFile.WriteLine("SMTPS= 1");
@@ -980,7 +983,15 @@ namespace CysaVex._0
                         }
                         else if (IP == "Password")
                         {
-                            Value_Password.Text = Value;
+                            // A file saved with the password as typed is read as it is.
+                            try
+                            {
+                                Value_Password.Text = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Value), null, DataProtectionScope.CurrentUser));
+                            }
+                            catch
+                            {
+                                Value_Password.Text = Value;
+                            }
                         }
                         else if (IP == "SMTPS")
                         {
