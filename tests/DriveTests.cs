@@ -59,7 +59,10 @@ namespace FlashMonitor.Tests
             smart.Reflash(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
             Assert.Equal("09 Power On Hours 0 1520 100 OK 00001520 000005F0", row("09"));
             Assert.Equal("01 Raw Read Error Rate 50 0 100 OK 00000000 00000000", row("01"));
-            Assert.Equal("Word 0: General configuration 0x0040", string.Join(" ", ((DataTable)Machine.Field<DataGridView>(smart, "DGV_Identify").DataSource).Rows[0].ItemArray));
+            DataRow[] identify = ((DataTable)Machine.Field<DataGridView>(smart, "DGV_Identify").DataSource).Rows.Cast<DataRow>().ToArray();
+            Assert.Equal("Word 0: General configuration 0x0040", string.Join(" ", identify[0].ItemArray));
+            // Both words of the 28-bit sector count, the lower first: 0x0FFFFFFF for a larger drive.
+            Assert.Equal("0xFFFF0FFF", identify.First(r => ((string)r[0]).StartsWith("Word (60:61)"))[1]);
 
             smart.Reflash(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
             Assert.Equal("05 Percentage Used N/A 3 N/A N/A 00000003 00000003", row("05"));

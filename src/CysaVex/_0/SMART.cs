@@ -432,7 +432,7 @@ namespace CysaVex._0
             {"48" , "Word 48: Trusted Computing Feature Set", "1"  },            {"49" , "Word 49: LBA and MWDMA modes supported", "1"  },
             {"50" , "Word 50: Capabilities", "1"  },            {"51" , "Word (51:52): Obsolete", "2"  },
             {"53" , "Word 53: Field Validity", "1"  },            {"54" , "Word (54:58): Obsolete", "5"  },
-            {"59" , "Word 59: Sanitize and Multiple sectors setting", "1"  },            {"61" , "Word (60:61): ATA-Total number of sectors addressable in LBA mode", "1"  },
+            {"59" , "Word 59: Sanitize and Multiple sectors setting", "1"  },            {"60" , "Word (60:61): ATA-Total number of sectors addressable in LBA mode", "2"  },
             {"62" , "Word 62: Obsolete", "1"  },            {"63" , "Word 63: MW-DMA Transfer Modes", "1"  },
 
             {"64" , "Word 64: Advanced PIO Transfer Modes supported", "1"  },            {"65" , "Word 65: Minimum MDMA Transfer Cycle Time", "1"  },
