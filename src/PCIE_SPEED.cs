@@ -135,12 +135,14 @@ class PCIE_SPEED
                 int requiredSize;
 
                 // Property ids 12 and 11 fill the maximum width and generation, and 10 and 9 the
-                // current ones, whatever the variable names say.
+                // current ones, whatever the variable names say. A property the device lacks
+                // reads 0, not what the buffer held before.
                 DEVPROPKEY pcieDeviceSpecialproperties_LinkWidth = new DEVPROPKEY();
                 pcieDeviceSpecialproperties_LinkWidth._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
                 pcieDeviceSpecialproperties_LinkWidth._pid = 12;
-                SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_LinkWidth, out propertyType, propertyBuffer, 1024, out requiredSize, 0);
+                if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
+                    ref pcieDeviceSpecialproperties_LinkWidth, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    Marshal.WriteByte(propertyBuffer, 0);
                 byte[] theBytes = new byte[1024];
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 // Only the first byte of each property is kept.
@@ -149,24 +151,27 @@ class PCIE_SPEED
                 DEVPROPKEY pcieDeviceSpecialproperties_SpecVersion = new DEVPROPKEY();
                 pcieDeviceSpecialproperties_SpecVersion._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
                 pcieDeviceSpecialproperties_SpecVersion._pid = 11;
-                SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_SpecVersion, out propertyType, propertyBuffer, 1024, out requiredSize, 0);
+                if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
+                    ref pcieDeviceSpecialproperties_SpecVersion, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    Marshal.WriteByte(propertyBuffer, 0);
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 OSLevelResult.Maximum.SpecVersion = theBytes[0];
 
                 DEVPROPKEY pcieDeviceSpecialproperties_LinkWidthMax = new DEVPROPKEY();
                 pcieDeviceSpecialproperties_LinkWidthMax._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
                 pcieDeviceSpecialproperties_LinkWidthMax._pid = 10;
-                SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_LinkWidthMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0);
+                if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
+                    ref pcieDeviceSpecialproperties_LinkWidthMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    Marshal.WriteByte(propertyBuffer, 0);
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 OSLevelResult.Current.LinkWidth = theBytes[0];
 
                 DEVPROPKEY pcieDeviceSpecialproperties_SpecVersionMax = new DEVPROPKEY();
                 pcieDeviceSpecialproperties_SpecVersionMax._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
                 pcieDeviceSpecialproperties_SpecVersionMax._pid = 9;
-                SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_SpecVersionMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0);
+                if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
+                    ref pcieDeviceSpecialproperties_SpecVersionMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    Marshal.WriteByte(propertyBuffer, 0);
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 OSLevelResult.Current.SpecVersion = theBytes[0];
                 Marshal.FreeHGlobal(propertyBuffer);

@@ -1,7 +1,8 @@
 /* Stand-in for setupapi.dll as PCIE_SPEED calls it: the SCSI adapter class lists the storage
  * controllers of the machine description (machine.h), each with its instance id (its
  * Win32_SCSIController DeviceID) and the PCIe link properties 9 to 12 (current generation and
- * width, maximum generation and width). */
+ * width, maximum generation and width); one that the section leaves out is not found, as on a
+ * controller that lacks it. */
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
@@ -53,7 +54,7 @@ int SetupDiGetDevicePropertyW(void *set, sp_devinfo_data *data, const uint8_t *k
     uint32_t pid, value;
     const char *section;
     memcpy(&pid, key + 16, 4);
-    if (!machine_load(&m) || !(section = controller(&m, data->DevInst)) || pid < 9 || pid > 12 || size < 4)
+    if (!machine_load(&m) || !(section = controller(&m, data->DevInst)) || pid < 9 || pid > 12 || size < 4 || !machine_get(&m, section, properties[pid - 9]))
         return 0;
     value = machine_num(&m, section, properties[pid - 9], 0);
     memcpy(buffer, &value, 4);
