@@ -50,6 +50,8 @@ class PCIE_SPEED
     static extern bool SetupDiGetDevicePropertyW(IntPtr deviceInfoSet, ref SP_DEVINFO_DATA DeviceInfoData,
         ref DEVPROPKEY propertyKey, out ulong propertyType, IntPtr propertyBuffer,
         int propertyBufferSize, out int requiredSize, uint flags);
+    [DllImport("setupapi.dll", SetLastError = true)]
+    static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
 
     public struct OSSlotSpeed
     {
@@ -179,6 +181,7 @@ class PCIE_SPEED
 
             DeviceIndex += 1;
         } while (DeviceExists == true);
+        SetupDiDestroyDeviceInfoList(DeviceInfoSetHandle);
 
     }
 };

@@ -28,6 +28,11 @@ void *SetupDiGetClassDevs(void *class_guid, void *enumerator, void *parent, int3
     return (void *)1;
 }
 
+int SetupDiDestroyDeviceInfoList(void *set)
+{
+    return 1;
+}
+
 int SetupDiEnumDeviceInfo(void *set, int32_t index, sp_devinfo_data *data)
 {
     machine m;
