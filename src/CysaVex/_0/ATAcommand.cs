@@ -600,7 +600,8 @@ namespace CysaVex._0
                 }
                 uint erase = ((100 - hlt) * PECycle) / 100;
                 Erase = erase.ToString();
-                this.Health = hlt.ToString();
+                // Past 100 % used, hlt wraps below zero: health shows 0, as for a worn SATA drive.
+                this.Health = hlt > 100 ? "0" : hlt.ToString();
             }
 
             // Added for every NVMe drive, whatever the log contains.
