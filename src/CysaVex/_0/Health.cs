@@ -657,7 +657,7 @@ namespace CysaVex._0
                     bTest = true;
                     // The first line holds "1" or "0". Only when recording is on does the write
                     // add "Today= " with the tick count and "Erase= " with the erase value.
-                    StreamWriter sw = new StreamWriter(File.Open(strHealthIniPath, FileMode.OpenOrCreate));
+                    StreamWriter sw = new StreamWriter(File.Open(strHealthIniPath, FileMode.Create));
                     if (CK_HMDB.Checked)
                     {
                         DateTicks = DateTime.Now.Ticks;
