@@ -636,7 +636,7 @@ namespace CysaVex._0
                         TotalUsedBytes = TotalFreeBytes - UsedBytes;
                         if (TotalUsedBytes < ValueOf(Value_Capacity.Text) * 1024 * 1024 * 1024)
                         {
-                            tmp += "DUT's Capacity is under " + (Value_Capacity.Text + "GB (Current is " + (TotalUsedBytes / 1024 / 1024 / 1024).ToString("F") + "GB\r\n");
+                            tmp += "DUT's Capacity is under " + (Value_Capacity.Text + "GB (Current is " + ((float)TotalUsedBytes / 1024 / 1024 / 1024).ToString("F") + "GB\r\n");
                         }
                     }
                     #endregion
