@@ -813,6 +813,13 @@ namespace CysaVex._0
                 {
                     ToolsReadFile();
                 }
+                else
+                {
+                    // Nothing saved for this disk: the alert and save time of the disk shown
+                    // before do not apply to it.
+                    Enable_Alert.Checked = false;
+                    SaveTicks = 0;
+                }
             }
             else
             {
