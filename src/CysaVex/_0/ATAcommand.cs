@@ -1529,12 +1529,13 @@ namespace CysaVex._0
             // stdout pipe.
             string strOutput = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            SafeFileHandle drive = null;
             try
             {
                 byte[] bWrite = new byte[512];
                 // Share mode 0 asks for exclusive access; if the open or any write throws, the
-                // catch below ends the zeroing without reporting it.
-                SafeFileHandle drive = new SafeFileHandle(Win32API.CreateFile(strPhysical, Win32API.GENERIC_WRITE | Win32API.GENERIC_READ, 0, IntPtr.Zero, Win32API.OPEN_EXISTING, 0, IntPtr.Zero), true);
+                // catch below ends the zeroing without reporting it, and lets the handle go.
+                drive = new SafeFileHandle(Win32API.CreateFile(strPhysical, Win32API.GENERIC_WRITE | Win32API.GENERIC_READ, 0, IntPtr.Zero, Win32API.OPEN_EXISTING, 0, IntPtr.Zero), true);
                 FileStream FileStrTmp = new FileStream(drive, FileAccess.ReadWrite);
                 FileStrTmp.Seek(0, System.IO.SeekOrigin.Begin);
                 for (ulong i = 0; i < 20; i++)
@@ -1545,7 +1546,7 @@ namespace CysaVex._0
                 FileStrTmp.Close();
             }
             catch {
-                
+                if (drive != null) drive.Close();
             }
         }
         public bool frozen()
