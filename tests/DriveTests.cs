@@ -41,7 +41,7 @@ namespace FlashMonitor.Tests
             // The drive shown is removed: the first drive left is shown, with its partition.
             DiskInfo removed = Machine.DiskInfoOn("PLX7N0000002");
             File.WriteAllText(Machine.Path, File.ReadAllText(Machine.Path).Replace("[PHYSICALDRIVE1]", "[REMOVED]"));
-            removed.Reflash();
+            removed.Refresh();
             Assert.Equal("PLX5A0000001", removed.SelectDisk.SN.Trim());
             Assert.Equal(Shown(Machine.DiskInfoOn("PLX5A0000001")), Shown(removed));
             Assert.Equal(new object[] { "C:" }, removed.CB_PartitionList.Items.Cast<object>());
@@ -56,7 +56,7 @@ namespace FlashMonitor.Tests
             Func<string, string> row = id => string.Join(" ", ((DataTable)Machine.Field<DataGridView>(smart, "DGV_SMART").DataSource).Rows.Cast<DataRow>()
                 .First(r => (string)r[0] == id).ItemArray);
 
-            smart.Reflash(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
+            smart.Refresh(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
             Assert.Equal("09 Power On Hours 0 1520 100 OK 00001520 000005F0", row("09"));
             Assert.Equal("01 Raw Read Error Rate 50 0 100 OK 00000000 00000000", row("01"));
             DataRow[] identify = ((DataTable)Machine.Field<DataGridView>(smart, "DGV_Identify").DataSource).Rows.Cast<DataRow>().ToArray();
@@ -64,19 +64,19 @@ namespace FlashMonitor.Tests
             // Both words of the 28-bit sector count, the lower first: 0x0FFFFFFF for a larger drive.
             Assert.Equal("0xFFFF0FFF", identify.First(r => ((string)r[0]).StartsWith("Word (60:61)"))[1]);
 
-            smart.Reflash(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
+            smart.Refresh(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
             Assert.Equal("05 Percentage Used N/A 3 N/A N/A 00000003 00000003", row("05"));
             Assert.Equal("0C Power On Hours N/A 1800 N/A N/A 00001800 00000000000000000000000000000708", row("0C"));
             Assert.False(Machine.Field<Panel>(smart, "NotCervozdisk").Visible);
 
-            smart.Reflash(Machine.DiskInfoOn("ACM000000004").SelectDisk);
+            smart.Refresh(Machine.DiskInfoOn("ACM000000004").SelectDisk);
             Assert.True(Machine.Field<Panel>(smart, "NotCervozdisk").Visible);
 
             // Rules without an entry for the NVMe controller: no attributes, the identify table all the same.
             Pelvanex rules = Machine.Rules();
             rules.Controllers.RemoveAll(c => c.Value == "NVMe");
             SMART unmatched = new SMART(Machine.Page(), rules);
-            unmatched.Reflash(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
+            unmatched.Refresh(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
             Assert.Empty(((DataTable)Machine.Field<DataGridView>(unmatched, "DGV_SMART").DataSource).Rows);
             Assert.Equal("PLX7N0000002", ((DataTable)Machine.Field<DataGridView>(unmatched, "DGV_Identify").DataSource).Rows[2][1].ToString().Trim());
         }
@@ -87,9 +87,9 @@ namespace FlashMonitor.Tests
             Machine.Use();
             Health health = new Health(Machine.Page());
             string[] names = { "Value_Health", "Value_PowerOnHours", "Value_PowerCycleCount", "Value_EraseCount" };
-            health.Reflash(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
+            health.Refresh(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
             Assert.Equal(new[] { "95.00", "1520", "412", "150" }, names.Select(n => Machine.Text(health, n)));
-            health.Reflash(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
+            health.Refresh(Machine.DiskInfoOn("PLX7N0000002").SelectDisk);
             Assert.Equal(new[] { "97", "1800", "233", "---" }, names.Select(n => Machine.Text(health, n)));
         }
 

@@ -98,7 +98,7 @@ namespace FlashMonitor.Tests
         public static DiskInfo DiskInfoOn(string serial)
         {
             DiskInfo diskInfo = new DiskInfo(Page(), Rules());
-            diskInfo.Reflash();
+            diskInfo.Refresh();
             ComboBox list = Field<ComboBox>(diskInfo, "CB_DiskList");
             for (int i = 0; i < list.Items.Count && diskInfo.SelectDisk.SN.Trim() != serial; i++)
             {

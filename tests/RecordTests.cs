@@ -22,7 +22,7 @@ namespace FlashMonitor.Tests
             Machine.Use();
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             SMART smart = new SMART(Machine.Page(), Machine.Rules());
-            smart.Reflash(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
+            smart.Refresh(Machine.DiskInfoOn("PLX5A0000001").SelectDisk);
 
             Machine.AnswerSaveDialogs(Path.Combine(folder, "SMART.xls"), Path.Combine(folder, "SMART.csv"));
             Machine.Click(smart, "PB_SMART_Click");
@@ -44,7 +44,7 @@ namespace FlashMonitor.Tests
             string csv = Record(disk, "_Health.csv"), ini = Record(disk, "_Health.ini");
             string[] features = disk.Features.ToArray();
             Health health = new Health(Machine.Page());
-            health.Reflash(disk);
+            health.Refresh(disk);
             health.CK_HMDB.Checked = true;
             // The reading re-reads the drive, which lists its features once, as before.
             Assert.Equal(features, disk.Features);
@@ -55,7 +55,7 @@ namespace FlashMonitor.Tests
             Assert.Equal(new[] { "1", "Erase= 150" }, File.ReadAllLines(ini).Where(l => !l.StartsWith("Today= ")));
 
             Health next = new Health(Machine.Page());
-            next.Reflash(disk);
+            next.Refresh(disk);
             Assert.True(next.CK_HMDB.Checked);
             Assert.Equal(3, File.ReadAllLines(csv).Length);
 
@@ -68,7 +68,7 @@ namespace FlashMonitor.Tests
             ATACommand other = Machine.DiskInfoOn("PLX3A0000003").SelectDisk;
             string otherCsv = Record(other, "_Health.csv");
             File.WriteAllLines(Record(other, "_Health.ini"), new[] { "0" });
-            next.Reflash(other);
+            next.Refresh(other);
             Assert.False(next.CK_HMDB.Checked);
             Assert.False(File.Exists(otherCsv));
         }
@@ -103,7 +103,7 @@ namespace FlashMonitor.Tests
             string settings = Path.Combine(Application.StartupPath, "data", "Pelvanex_" + disk.Model + "_" + disk.SN + ".ini");
             File.Delete(settings);
             Tools tools = new Tools(Machine.Page());
-            tools.Reflash(disk);
+            tools.Refresh(disk);
             Machine.Click(tools, "PB_Edit_Click");
             tools.Enable_Alert.Checked = true;
             tools.Value_TempAbove.Text = "158";
@@ -113,7 +113,7 @@ namespace FlashMonitor.Tests
             Assert.False(tools.Value_TempAbove.Enabled);
 
             Tools next = new Tools(Machine.Page());
-            next.Reflash(disk);
+            next.Refresh(disk);
             Assert.True(next.Enable_Alert.Checked);
             Assert.Equal("158", next.Value_TempAbove.Text);
             Assert.False(next.bUseTmpC);
@@ -122,7 +122,7 @@ namespace FlashMonitor.Tests
             Assert.Equal("mail pass 7", Machine.Text(next, "Value_Password"));
             Assert.DoesNotContain("mail pass 7", File.ReadAllText(settings));
             File.WriteAllLines(settings, new[] { "Password= typed pass" });
-            next.Reflash(disk);
+            next.Refresh(disk);
             Assert.Equal("typed pass", Machine.Text(next, "Value_Password"));
         }
     }

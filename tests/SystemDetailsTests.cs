@@ -12,7 +12,7 @@ namespace FlashMonitor.Tests
         {
             Machine.Use();
             SystemInfo systemInfo = new SystemInfo(Machine.Page(), new SystemDetails(), Machine.Rules());
-            systemInfo.Reflash();
+            systemInfo.Refresh();
             DataTable rows = Machine.Field<DataTable>(systemInfo, "Source");
             string[] items = rows.Rows.Cast<DataRow>().Select(r => r[0] + "=" + r[1].ToString().Trim()).ToArray();
             Assert.Equal(new[]
@@ -29,7 +29,7 @@ namespace FlashMonitor.Tests
                 "=ACME Portable SSD 240G",
             }, items.Take(10));
             // A second refresh lists the drives once, not twice.
-            systemInfo.Reflash();
+            systemInfo.Refresh();
             Assert.Equal(items.Length, rows.Rows.Count);
         }
     }

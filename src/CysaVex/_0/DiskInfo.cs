@@ -48,7 +48,7 @@ namespace CysaVex._0
         /// Enumerates every drive again, rebuilds the drive list and restores the previous drive
         /// and partition choice when the same serial number is still present.
         /// </summary>
-        public void Reflash()
+        public void Refresh()
         {
             int NowDIndex = 0;
             int NowPIndex = 0;
@@ -531,7 +531,7 @@ namespace CysaVex._0
             }
 
 
-            // These are created last. Reflash and the selection handlers both need ATAInfo and
+            // These are created last. Refresh and the selection handlers both need ATAInfo and
             // SelectDisk to exist.
             ATAInfo = new List<ATACommand>();
             SelectDisk = new ATACommand(tmpSMART);
@@ -584,7 +584,7 @@ namespace CysaVex._0
 
         private void CB_DiskList_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // This index is used directly in ATAInfo. That works only because Reflash adds each
+            // This index is used directly in ATAInfo. That works only because Refresh adds each
             // drive to CB_DiskList and ATAInfo together and in the same order.
             int x = CB_DiskList.SelectedIndex;
 

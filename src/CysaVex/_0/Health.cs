@@ -11,7 +11,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace CysaVex._0
 {
     /// <summary>
-    /// Builds the health panel inside the host panel, shows one disk's readings through Reflash,
+    /// Builds the health panel inside the host panel, shows one disk's readings through Refresh,
     /// and keeps a per-disk CSV of health readings and an ini of recording settings.
     /// </summary>
     class Health
@@ -338,7 +338,7 @@ namespace CysaVex._0
         /// own CSV and ini. For any other disk, both paths are cleared and the notice panel is
         /// shown.
         /// </summary>
-        public void Reflash(ATACommand tmpCommand)
+        public void Refresh(ATACommand tmpCommand)
         {
             this.SelectDisk = tmpCommand;
             if (SelectDisk.IsPelvanexDisk)

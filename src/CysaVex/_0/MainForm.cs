@@ -36,11 +36,11 @@ namespace CysaVex._0
             tools = new Tools(AddPage("Tools"));
             systemInfo = new SystemInfo(AddPage("System Details"), new SystemDetails(), rules);
 
-            diskInfo.Reflash();
-            systemInfo.Reflash();
-            smart.Reflash(diskInfo.SelectDisk);
-            ReflashHealth();
-            tools.Reflash(diskInfo.SelectDisk);
+            diskInfo.Refresh();
+            systemInfo.Refresh();
+            smart.Refresh(diskInfo.SelectDisk);
+            RefreshHealth();
+            tools.Refresh(diskInfo.SelectDisk);
             Tabs.SelectedIndexChanged += new EventHandler(Tabs_SelectedIndexChanged);
 
             RefreshTimer.Interval = 60 * 1000;
@@ -64,9 +64,9 @@ namespace CysaVex._0
         /// Health, then the lifespan from the erase count per day since recording started: the
         /// drive's Erase less the recorded one over the whole days since, 0 while none has passed.
         /// </summary>
-        void ReflashHealth()
+        void RefreshHealth()
         {
-            health.Reflash(diskInfo.SelectDisk);
+            health.Refresh(diskInfo.SelectDisk);
             int iErase = 0;
             long lDays = new TimeSpan(DateTime.Now.Ticks - health.DateTicks).Days;
             int iNow, iRecorded;
@@ -77,30 +77,30 @@ namespace CysaVex._0
             health.ShowLife(iErase);
         }
 
-        void ReflashShown()
+        void RefreshShown()
         {
             if (Tabs.SelectedIndex == 1)
-                smart.Reflash(diskInfo.SelectDisk);
+                smart.Refresh(diskInfo.SelectDisk);
             else if (Tabs.SelectedIndex == 2)
-                ReflashHealth();
+                RefreshHealth();
             else if (Tabs.SelectedIndex == 3)
-                tools.Reflash(diskInfo.SelectDisk);
+                tools.Refresh(diskInfo.SelectDisk);
             else if (Tabs.SelectedIndex == 4)
-                systemInfo.Reflash();
+                systemInfo.Refresh();
         }
 
         void Tabs_SelectedIndexChanged(object sender, EventArgs e)
         {
-            ReflashShown();
+            RefreshShown();
         }
 
         internal void RefreshTimer_Tick(object sender, EventArgs e)
         {
-            diskInfo.Reflash();
-            ReflashHealth();
+            diskInfo.Refresh();
+            RefreshHealth();
             if (Tabs.SelectedIndex != 2 && Tabs.SelectedIndex != 3)
-                ReflashShown();
-            alerts.Reflash(diskInfo.SelectDisk);
+                RefreshShown();
+            alerts.Refresh(diskInfo.SelectDisk);
             if (diskInfo.SelectDisk.IsPelvanexDisk)
             {
                 string msg = alerts.CheckValue(diskInfo.SelectDisk, diskInfo.CB_PartitionList, health.Value_Year.Text, health.Value_Day.Text);

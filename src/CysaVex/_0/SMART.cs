@@ -559,7 +559,7 @@ namespace CysaVex._0
         /// Only Pelvanex disks are read. For any other disk, the grids keep their previous content
         /// behind the notice.
         /// </summary>
-        public void Reflash(ATACommand tmpDisk)
+        public void Refresh(ATACommand tmpDisk)
         {
             if (tmpDisk.IsPelvanexDisk)
             {

@@ -8,7 +8,7 @@ namespace CysaVex._0
 {
     /// <summary>
     /// Builds the System Details panel: six fixed hardware and software rows, followed by one row
-    /// per detected drive that Reflash adds.
+    /// per detected drive that Refresh adds.
     /// </summary>
     class SystemInfo
     {
@@ -103,7 +103,7 @@ namespace CysaVex._0
                 };
             }
         }
-        public void Reflash()
+        public void Refresh()
         {
             bool Flag_FirstDisk = false;            
             // Rows 0-5 are the six fixed system rows from the constructor; drop any drive rows

@@ -34,8 +34,8 @@ namespace CysaVex._0
         public TextBox Value_Health = new TextBox();
         public TextBox Value_LifeYear = new TextBox();
         public TextBox Value_LifeDays = new TextBox();
-        public TextBox Value_Reflash = new TextBox();
-        public ComboBox Value_ReflashTime = new ComboBox();
+        public TextBox Value_Refresh = new TextBox();
+        public ComboBox Value_RefreshTime = new ComboBox();
         TextBox Value_From = new TextBox();
         TextBox Value_To = new TextBox();
         TextBox Value_Host = new TextBox();
@@ -270,24 +270,24 @@ namespace CysaVex._0
             Value_Refresh_Label.ForeColor = Color.FromArgb(0, 0, 0);
             Value_Refresh_Label.Location = new Point(25 + 38, Value_Life_Label.Location.Y+24+18);
             
-            tmpPanel.Controls.Add(Value_Reflash);
-            Value_Reflash.Height = 24;
-            Value_Reflash.Width = 40;
-            Value_Reflash.TextAlign = HorizontalAlignment.Center;
-            Value_Reflash.Font = new Font("Arial", 10, FontStyle.Regular);
-            Value_Reflash.ForeColor = Color.FromArgb(0, 0, 0);
-            Value_Reflash.Location = new Point(Value_Refresh_Label.Location.X + Value_Refresh_Label.Width, Value_Refresh_Label.Location.Y);
+            tmpPanel.Controls.Add(Value_Refresh);
+            Value_Refresh.Height = 24;
+            Value_Refresh.Width = 40;
+            Value_Refresh.TextAlign = HorizontalAlignment.Center;
+            Value_Refresh.Font = new Font("Arial", 10, FontStyle.Regular);
+            Value_Refresh.ForeColor = Color.FromArgb(0, 0, 0);
+            Value_Refresh.Location = new Point(Value_Refresh_Label.Location.X + Value_Refresh_Label.Width, Value_Refresh_Label.Location.Y);
 
-            tmpPanel.Controls.Add(Value_ReflashTime);
-            Value_ReflashTime.DrawMode = DrawMode.OwnerDrawVariable;
-            Value_ReflashTime.Size = new Size(60, 40);
-            Value_ReflashTime.Location = new Point(Value_Reflash.Location.X + Value_Reflash.Width + 5, Value_Reflash.Location.Y + 2);
-            Value_ReflashTime.Font = new Font("Arial", 7, FontStyle.Regular);
-            Value_ReflashTime.Items.Add("Days");
-            Value_ReflashTime.Items.Add("Months");
-            Value_ReflashTime.Items.Add("Years");
-            Value_ReflashTime.DrawItem += new DrawItemEventHandler(Value_ReflashTime_DrawItem);
-            Value_ReflashTime.SelectedIndex = 0;
+            tmpPanel.Controls.Add(Value_RefreshTime);
+            Value_RefreshTime.DrawMode = DrawMode.OwnerDrawVariable;
+            Value_RefreshTime.Size = new Size(60, 40);
+            Value_RefreshTime.Location = new Point(Value_Refresh.Location.X + Value_Refresh.Width + 5, Value_Refresh.Location.Y + 2);
+            Value_RefreshTime.Font = new Font("Arial", 7, FontStyle.Regular);
+            Value_RefreshTime.Items.Add("Days");
+            Value_RefreshTime.Items.Add("Months");
+            Value_RefreshTime.Items.Add("Years");
+            Value_RefreshTime.DrawItem += new DrawItemEventHandler(Value_RefreshTime_DrawItem);
+            Value_RefreshTime.SelectedIndex = 0;
 
             #endregion
 
@@ -677,27 +677,27 @@ namespace CysaVex._0
                             tmp += Value_LifeYear.Text + " Year " + Value_LifeDays.Text + " Day\r\n";
                         }
                     }
-                    if (Value_Reflash.Text != "" && SaveTicks != 0)
+                    if (Value_Refresh.Text != "" && SaveTicks != 0)
                     {
                         long Ticks = DateTime.Now.Ticks - SaveTicks;
                         TimeSpan tsTime = new TimeSpan(Ticks);
-                        if (Value_ReflashTime.Text == "Days")
+                        if (Value_RefreshTime.Text == "Days")
                         {
-                            if (tsTime.Days > ValueOf(Value_Reflash.Text))
+                            if (tsTime.Days > ValueOf(Value_Refresh.Text))
                             {
                                 tmp += "Reflash time is up";
                             }
                         }
-                        else if (Value_ReflashTime.Text == "Months")
+                        else if (Value_RefreshTime.Text == "Months")
                         {
-                            if (tsTime.Days / 30 > ValueOf(Value_Reflash.Text))
+                            if (tsTime.Days / 30 > ValueOf(Value_Refresh.Text))
                             {
                                 tmp += "Reflash time is up";
                             }
                         }
                         else
                         {
-                            if (tsTime.Days / 365 > ValueOf(Value_Reflash.Text))
+                            if (tsTime.Days / 365 > ValueOf(Value_Refresh.Text))
                             {
                                 tmp += "Reflash time is up";
                             }
@@ -737,8 +737,8 @@ namespace CysaVex._0
                 Value_LifeYear.Enabled = true;
                 Value_LifeDays.Enabled = true;
 
-                Value_Reflash.Enabled = true;
-                Value_ReflashTime.Enabled = true;
+                Value_Refresh.Enabled = true;
+                Value_RefreshTime.Enabled = true;
 
                 Value_From.Enabled = true;
                 Value_To.Enabled = true;
@@ -776,8 +776,8 @@ namespace CysaVex._0
                 Value_LifeYear.Enabled = false;
                 Value_LifeDays.Enabled = false;
 
-                Value_Reflash.Enabled = false;
-                Value_ReflashTime.Enabled = false;
+                Value_Refresh.Enabled = false;
+                Value_RefreshTime.Enabled = false;
 
                 Value_From.Enabled = false;
                 Value_To.Enabled = false;
@@ -797,7 +797,7 @@ namespace CysaVex._0
         /// <summary>
         /// 4.更新IconGroup的面板
         /// </summary>
-        public void Reflash(ATACommand tmpDisk)
+        public void Refresh(ATACommand tmpDisk)
         {
             SelectDisk = tmpDisk;
             if (SelectDisk.IsPelvanexDisk == true)
@@ -859,8 +859,8 @@ namespace CysaVex._0
                 SaveFile.WriteLine("Health= " + Value_Health.Text);
                 SaveFile.WriteLine("LifeYear= " + Value_LifeYear.Text);
                 SaveFile.WriteLine("LifeDays= " + Value_LifeDays.Text);
-                SaveFile.WriteLine("Reflash= " + Value_Reflash.Text);
-                SaveFile.WriteLine("ReflashTime= " + Value_ReflashTime.Text);
+                SaveFile.WriteLine("Reflash= " + Value_Refresh.Text);
+                SaveFile.WriteLine("ReflashTime= " + Value_RefreshTime.Text);
                 SaveFile.WriteLine("From= " + Value_From.Text);
                 SaveFile.WriteLine("To= " + Value_To.Text);
                 SaveFile.WriteLine("Host= " + Value_Host.Text);
@@ -951,21 +951,21 @@ namespace CysaVex._0
                         }
                         else if (IP == "Reflash")
                         {
-                            Value_Reflash.Text = Value;
+                            Value_Refresh.Text = Value;
                         }
                         else if (IP == "ReflashTime")
                         {
                             if (Value == "Days")
                             {
-                                Value_ReflashTime.SelectedIndex = 0;
+                                Value_RefreshTime.SelectedIndex = 0;
                             }
                             else if (Value == "Months")
                             {
-                                Value_ReflashTime.SelectedIndex = 1;
+                                Value_RefreshTime.SelectedIndex = 1;
                             }
                             else
                             {
-                                Value_ReflashTime.SelectedIndex = 2;
+                                Value_RefreshTime.SelectedIndex = 2;
                             }
                         }
                         else if (IP == "From")
@@ -1189,7 +1189,7 @@ namespace CysaVex._0
             ChgTempIcon();
         }
 
-        private void Value_ReflashTime_DrawItem(object sender, DrawItemEventArgs e)
+        private void Value_RefreshTime_DrawItem(object sender, DrawItemEventArgs e)
         {
             ComboBox cmb = sender as ComboBox;
             if (cmb != null)
