@@ -21,9 +21,9 @@ namespace CysaVex._0
         public bool IsRAID = false;
         public int RAID_Device_Count = 0;
         public int RAIDIndex = 0;
-        public static int  INTERCACE_NONE = 0;
-        public static int  INTERCACE_USB = 1;
-        public static int  INTERCACE_NVMe = 2;
+        public static int  INTERFACE_NONE = 0;
+        public static int  INTERFACE_USB = 1;
+        public static int  INTERFACE_NVMe = 2;
         public static int MAX_FEATURE = 12;
         public Win32API.CSMI_SAS_RAID_INFO_BUFFER raidInfoBuf;
         public Win32API.CSMI_SAS_RAID_CONFIG_BUFFER raidconfigbuf;
@@ -61,7 +61,7 @@ namespace CysaVex._0
         public void Init()
         {
             strPhysical = "";
-            iInterFace = INTERCACE_NONE;
+            iInterFace = INTERFACE_NONE;
             bIdentify = null;
             bSMART = null;
             bTHRESHOLDS = null;
@@ -154,27 +154,27 @@ namespace CysaVex._0
         }
         /// <summary>
         /// Later tests override earlier ones, so NVMe wins over USB: a PNP id containing both
-        /// "SCSI" and "NVME" yields INTERCACE_NVMe. It also stores the model and PNP id that
+        /// "SCSI" and "NVME" yields INTERFACE_NVMe. It also stores the model and PNP id that
         /// ChekInterFace reads, so this must run first.
         /// </summary>
         public int CheckInterFace(string strInterfaceType, string strModel, string strPNPDeviceID)
         {
-            int iTmp = INTERCACE_NONE;
+            int iTmp = INTERFACE_NONE;
             gModel = strModel;
             gPNPDeviceID = strPNPDeviceID;
             if ((strModel.IndexOf("ASMT") >= 0) || (strPNPDeviceID.IndexOf("SCSI") >= 0))
             {
-                iTmp = INTERCACE_USB;
+                iTmp = INTERFACE_USB;
             }
 
             if (strInterfaceType.IndexOf("USB") >= 0 || strModel.IndexOf(" USB Device") > 0)
             {
-                iTmp = INTERCACE_USB;
+                iTmp = INTERFACE_USB;
             }
 
             if (strModel.ToString().IndexOf("NVMe") >= 0 || strPNPDeviceID.ToString().IndexOf("NVME") >= 0)
             {
-                iTmp = INTERCACE_NVMe;
+                iTmp = INTERFACE_NVMe;
             }
             return iTmp;
         }
@@ -189,7 +189,7 @@ namespace CysaVex._0
                 return;
             if (strName.IndexOf("UAS") >= 0)
             {
-                iInterFace = INTERCACE_USB;
+                iInterFace = INTERFACE_USB;
             }
             // Under Intel RST, only Intel or NVMe PNP ids keep SCSIPort (and become NVMe); for any
             // other id SCSIPort is cleared, so the CSMI block below is skipped.
@@ -197,7 +197,7 @@ namespace CysaVex._0
             {
                 if (gPNPDeviceID.IndexOf("VEN_INTEL") >= 0 || gPNPDeviceID.IndexOf("NVME") >= 0)
                 {
-                    iInterFace = INTERCACE_NVMe;
+                    iInterFace = INTERFACE_NVMe;
                 }
                 else
                 {
@@ -207,7 +207,7 @@ namespace CysaVex._0
 
             // The JMicron flag is set after the UAS check, so a UAS device whose model or PNP id
             // names JMicron takes the JMicron branch in Refresh.
-            if (iInterFace == INTERCACE_USB)
+            if (iInterFace == INTERFACE_USB)
             {
                 if ((gModel.ToLower().IndexOf("jmicron") != -1) || (gPNPDeviceID.ToLower().IndexOf("jmicron") != -1))
                 {
@@ -269,7 +269,7 @@ namespace CysaVex._0
                 // generic USB, then NVMe, and finally direct ATA pass-through.
                 if (IsCSMIDevice)
                 {
-                    if (iInterFace == INTERCACE_NVMe)
+                    if (iInterFace == INTERFACE_NVMe)
                     {
                         bIdentify = null;
                         bSMART = null;
@@ -313,7 +313,7 @@ namespace CysaVex._0
                     // iInterFace is reset so that GetInfo, the ATA-layout parser, runs afterwards.
                     if (!IsHasATA)
                     { 
-                        iInterFace = INTERCACE_NONE;
+                        iInterFace = INTERFACE_NONE;
                         for (int x = 0; x < PhyInfo.Information.bNumberOfPhys; x++)
                         {
                             if (IsRAID)
@@ -369,7 +369,7 @@ namespace CysaVex._0
                         {
                             if (SCSIGetSmartTHRESHOLDS())
                             {
-                                iInterFace = INTERCACE_USB;
+                                iInterFace = INTERFACE_USB;
                                 IsHasATA = true;
                             }
                         }
@@ -389,7 +389,7 @@ namespace CysaVex._0
                         {
                             if (GetNVMeSmartJMicron())
                             {
-                                iInterFace = INTERCACE_NVMe;
+                                iInterFace = INTERFACE_NVMe;
                                 IsHasATA = true;
                             }
                         }
@@ -397,13 +397,13 @@ namespace CysaVex._0
                         {
                             if (GetNVMeSmartJMicron())
                             {
-                                iInterFace = INTERCACE_NVMe;
+                                iInterFace = INTERFACE_NVMe;
                                 IsHasATA = true;
                             }
                         }
                     }
                 }
-                else if (iInterFace == INTERCACE_USB)
+                else if (iInterFace == INTERFACE_USB)
                 {
                     try
                     {
@@ -437,7 +437,7 @@ namespace CysaVex._0
                         Model = "SCSI Interface ATA Command Error";
                     }
                 }
-                else if (iInterFace == INTERCACE_NVMe)
+                else if (iInterFace == INTERFACE_NVMe)
                 {
                     try
                     {
@@ -485,7 +485,7 @@ namespace CysaVex._0
             if (IsHasATA)
             {
                 Features.Clear();
-                if (iInterFace == INTERCACE_NVMe)
+                if (iInterFace == INTERFACE_NVMe)
                 {
                     GetNVMeInfo();
                 }
@@ -919,7 +919,7 @@ namespace CysaVex._0
         {
             string strTmp = "";
 
-            if (iInterFace == INTERCACE_NVMe)
+            if (iInterFace == INTERFACE_NVMe)
             {
                 strTmp = "NVMe Disk";
             }
@@ -1574,7 +1574,7 @@ namespace CysaVex._0
             // NVMe drives have no ATA IDENTIFY data here (Refresh leaves bIdentify null on NVMe
             // paths), so they cannot go through frozen()/securityEnabel() and are wiped through
             // diskpart instead.
-            if (iInterFace == INTERCACE_NVMe)
+            if (iInterFace == INTERFACE_NVMe)
             {
                 LBA_Clean();
             }
@@ -1586,7 +1586,7 @@ namespace CysaVex._0
                 {
                     if (securityEnabel() == false)
                     {
-                        if (iInterFace == INTERCACE_USB)
+                        if (iInterFace == INTERFACE_USB)
                         {
                             brst = SCSI_SECURITY_SET_PASS();
                         }
@@ -1607,7 +1607,7 @@ namespace CysaVex._0
                 // before the password was set.
                 if (brst)
                 {
-                    if (iInterFace == INTERCACE_USB)
+                    if (iInterFace == INTERFACE_USB)
                     {
                         brst = SCSIGetIndentifyInfo();
                     }
@@ -1626,7 +1626,7 @@ namespace CysaVex._0
                     {
                         if (securityEnabel() == true)
                         {
-                            if (iInterFace == INTERCACE_USB)
+                            if (iInterFace == INTERFACE_USB)
                             {
                                 brst = SCSI_Security_Erase_Prepare();
                                 if (brst)

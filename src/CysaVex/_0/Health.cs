@@ -394,7 +394,7 @@ namespace CysaVex._0
                 Value_PowerCycleCount.Text = tmpCommand.PowerCycle;
                 Value_PowerOnHours.Text = tmpCommand.PowerHours;
                 // NVMe disks show no erase count.
-                if (tmpCommand.iInterFace == ATACommand.INTERCACE_NVMe)
+                if (tmpCommand.iInterFace == ATACommand.INTERFACE_NVMe)
                 {
                     Value_EraseCount.Text = "---";
                 }

@@ -627,7 +627,7 @@ namespace CysaVex._0
             {
 
                 // The NVMe path reads the SMART/health buffer at each entry's StartBit and Length.
-                if (tmpCommand.iInterFace == ATACommand.INTERCACE_NVMe && Ctrler.SMARTS != null)
+                if (tmpCommand.iInterFace == ATACommand.INTERFACE_NVMe && Ctrler.SMARTS != null)
                 {
                     for (int i = 0; i < Ctrler.SMARTS.Count; i++)
                     {
@@ -836,7 +836,7 @@ namespace CysaVex._0
 
                 // NVMe disks use the byte-based table; every other interface uses the ATA word
                 // table.
-                if (tmpCommand.iInterFace == ATACommand.INTERCACE_NVMe)
+                if (tmpCommand.iInterFace == ATACommand.INTERFACE_NVMe)
                 {
 
                     for (int i = 0; i < MAX_NVMe_Identify; i++)

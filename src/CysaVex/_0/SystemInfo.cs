@@ -172,7 +172,7 @@ namespace CysaVex._0
                                 if (!Flag_FirstDisk)
                                 {
                                     //第一顆硬碟，顯示名稱
-                                    if (tmp_RAID.iInterFace == ATACommand.INTERCACE_NVMe)
+                                    if (tmp_RAID.iInterFace == ATACommand.INTERFACE_NVMe)
                                         Dr_NEW[0] = "NVMe Disk";
                                     else Dr_NEW[0] = "SSD";
                                     Flag_FirstDisk = true;

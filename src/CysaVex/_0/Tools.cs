@@ -1100,7 +1100,7 @@ namespace CysaVex._0
         {
             if (DoErase == false)
             {
-                if (SelectDisk.iInterFace == ATACommand.INTERCACE_NVMe)
+                if (SelectDisk.iInterFace == ATACommand.INTERFACE_NVMe)
                 {
                     if (MessageBox.Show("Running the Secure Erase Command will permanently delete all the data\non your drive. Make sure anything you want to keep is backed up\nbefore you proceed. Continue?", "Warning", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
