@@ -120,11 +120,11 @@ namespace FlashMonitor.Tests
             Machine.Use("PHYSICALDRIVE1.Version=1.4.2", "NVME.LinkWidth=2", "NVME.MaxLinkSpeed=4");
             ATACommand nvme = Machine.DiskInfoOn("PLX7N0000002").SelectDisk;
             Assert.Equal("NVM Express 1.4.2", nvme.Standard);
-            Assert.Equal("PCIe 3.0 x2 | PCIe 4.0 x4", nvme.TransferModel);
+            Assert.Equal("PCIe 3.0 x2 | PCIe 4.0 x4", nvme.TransferMode);
 
             // A link property the controller lacks shows dashes, not the one read before it.
             Machine.Use("NVME.MaxLinkSpeed=");
-            Assert.Equal("PCIe 3.0 x4 | ----", Machine.DiskInfoOn("PLX7N0000002").SelectDisk.TransferModel);
+            Assert.Equal("PCIe 3.0 x4 | ----", Machine.DiskInfoOn("PLX7N0000002").SelectDisk.TransferMode);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace FlashMonitor.Tests
         {
             ATACommand disk = Machine.DiskInfoOn(serial).SelectDisk;
             Assert.Equal(serial, disk.SN.Trim());
-            return new[] { disk.Model.Trim(), disk.Interface, disk.Standard, disk.TransferModel, disk.C_Temperature, disk.Health, disk.PowerHours, disk.PowerCycle, disk.Erase };
+            return new[] { disk.Model.Trim(), disk.Interface, disk.Standard, disk.TransferMode, disk.C_Temperature, disk.Health, disk.PowerHours, disk.PowerCycle, disk.Erase };
         }
 
         [Fact]

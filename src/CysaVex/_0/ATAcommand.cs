@@ -32,13 +32,13 @@ namespace CysaVex._0
         {
             set
             {
-                _strPhscial = value;
+                _strPhysical = value;
                 if (value != "")
                 {
                     // Takes the digits after "PHYSICALDRIVE" as the disk number;
                     // "\\.\PHYSICALDRIVE3" gives 3. An empty path sets -1, which makes Refresh
                     // skip all device access.
-                    iIndex = Int32.Parse(_strPhscial.Substring(_strPhscial.IndexOf("PHYSICALDRIVE") + "PHYSICALDRIVE".Length, _strPhscial.Length - (_strPhscial.IndexOf("PHYSICALDRIVE") + "PHYSICALDRIVE".Length)));
+                    iIndex = Int32.Parse(_strPhysical.Substring(_strPhysical.IndexOf("PHYSICALDRIVE") + "PHYSICALDRIVE".Length, _strPhysical.Length - (_strPhysical.IndexOf("PHYSICALDRIVE") + "PHYSICALDRIVE".Length)));
                 }
                 else
                 {
@@ -47,7 +47,7 @@ namespace CysaVex._0
             }
             get
             {
-                return _strPhscial;
+                return _strPhysical;
             }
         }
         public int iInterFace = -1;
@@ -73,7 +73,7 @@ namespace CysaVex._0
             SN = "";
             FW = "";
             TotalLBA = "";
-            TransferModel = "";
+            TransferMode = "";
             Interface = "";
             Standard = "";
             Features = new List<string>();
@@ -100,7 +100,7 @@ namespace CysaVex._0
         public String SN;
         public String FW;
         public string TotalLBA;
-        public string TransferModel;
+        public string TransferMode;
         public string Interface;
         public string Standard;
         public List<string> Features;
@@ -115,7 +115,7 @@ namespace CysaVex._0
         /// </summary>
         public UInt32 PECycle = 3000;
         public string ControllerID = "";
-        private String _strPhscial = "";
+        private String _strPhysical = "";
         public string Controller = "";
         private Pelvanex PelvanexRules;
         public bool bIsJmicron = false;
@@ -155,7 +155,7 @@ namespace CysaVex._0
         /// <summary>
         /// Later tests override earlier ones, so NVMe wins over USB: a PNP id containing both
         /// "SCSI" and "NVME" yields INTERFACE_NVMe. It also stores the model and PNP id that
-        /// ChekInterFace reads, so this must run first.
+        /// CheckController reads, so this must run first.
         /// </summary>
         public int CheckInterFace(string strInterfaceType, string strModel, string strPNPDeviceID)
         {
@@ -182,7 +182,7 @@ namespace CysaVex._0
         /// Refines the interface from Name and probes CSMI through SCSIPort. An empty Name returns
         /// before the probe, so IsCSMIDevice and IsRAID stay false.
         /// </summary>
-        public void ChekInterFace(String Name)
+        public void CheckController(String Name)
         {
             string strName = Name;
             if (strName == "")
@@ -363,7 +363,7 @@ namespace CysaVex._0
                 {
                     // A JMicron bridge is first read as a SATA drive; only if that fails is it
                     // treated as an NVMe drive behind the bridge.
-                    if (SCSIGetIndentifyInfo())
+                    if (SCSIGetIdentifyInfo())
                     {
                         if (SCSIGetSmartData())
                         {
@@ -385,7 +385,7 @@ namespace CysaVex._0
                         bNVMeSMART = new byte[512];
 
                         // The identify transfer is tried with 512 bytes first, then with 4096.
-                        if (GetNVMeIndentifyInfoJMicron(512))
+                        if (GetNVMeIdentifyInfoJMicron(512))
                         {
                             if (GetNVMeSmartJMicron())
                             {
@@ -393,7 +393,7 @@ namespace CysaVex._0
                                 IsHasATA = true;
                             }
                         }
-                        else if (GetNVMeIndentifyInfoJMicron(4096))
+                        else if (GetNVMeIdentifyInfoJMicron(4096))
                         {
                             if (GetNVMeSmartJMicron())
                             {
@@ -414,7 +414,7 @@ namespace CysaVex._0
                         bNVMeIdentify = null;
                         bNVMeSMART = null;
 
-                        if (SCSIGetIndentifyInfo())
+                        if (SCSIGetIdentifyInfo())
                         {
                             if (SCSIGetSmartData())
                             {
@@ -448,7 +448,7 @@ namespace CysaVex._0
                         bNVMeIdentify = new byte[4096];
                         bNVMeSMART = new byte[512];
 
-                        if (GetNVMeIndentifyInfo())
+                        if (GetNVMeIdentifyInfo())
                         {
                             if (GetNVMeSMART())
                             {
@@ -465,7 +465,7 @@ namespace CysaVex._0
                 {
                     try
                     {
-                        if (GetIndentifyInfo() == true)
+                        if (GetIdentifyInfo() == true)
                         {
                             if (GetSmartData() == true)
                             {
@@ -534,7 +534,7 @@ namespace CysaVex._0
             TotalLBA = GetDiskLengthIoctl(strPhysical).ToString();
             
             PCIE_SPEED pcieSpeed = new PCIE_SPEED(ControllerID);
-            TransferModel = pcieSpeed.GetTransMod();
+            TransferMode = pcieSpeed.GetTransMod();
 
             Interface = "NVM Expres";
             // The version field is bytes 80-83, and only the low hex digit of each part is used.
@@ -627,19 +627,19 @@ namespace CysaVex._0
                 high = bIdentify[153];
                 if ((low & 0x8) == 0x8)
                 {
-                    TransferModel = "SATA Gen3 (6.0 Gb/s)";
+                    TransferMode = "SATA Gen3 (6.0 Gb/s)";
                 }
                 else if ((low & 0x4) == 0x4)
                 {
-                    TransferModel = "SATA Gen2 (3.0 Gb/s)";
+                    TransferMode = "SATA Gen2 (3.0 Gb/s)";
                 }
                 else if ((low & 0x2) == 0x2)
                 {
-                    TransferModel = "SATA Gen1 (1.5 Gb/s)";
+                    TransferMode = "SATA Gen1 (1.5 Gb/s)";
                 }
                 else
                 {
-                    TransferModel = "PATA";
+                    TransferMode = "PATA";
                 }
                 if (high == 0 && low == 0)
                     Interface = "PATA";
@@ -728,7 +728,7 @@ namespace CysaVex._0
 
                 low = bIdentify[256];
                 high = bIdentify[257];
-                // Word 128 bit 5; frozen() and securityEnabel() read other bits of this same word.
+                // Word 128 bit 5; frozen() and securityEnabled() read other bits of this same word.
                 if ((low & 0x20) == 0x20)
                     Features.Add("Security Erase");
 
@@ -878,7 +878,7 @@ namespace CysaVex._0
         public static String GetIndexValue(byte[] tmpData, Int32 iIndex, Int32 iBinLen, Int32 Count, String IsASCII)
         {
             String strMessage = "";
-            int ShortNameCheck = 0;
+            int SpaceCount = 0;
             if (iBinLen != 0)
             {
                 string[] strBIN = new string[iBinLen];
@@ -893,14 +893,14 @@ namespace CysaVex._0
                             {
                                 if (tmpData[iIndex + i + z - 1] == 0x20)
                                 {
-                                    ShortNameCheck ++;
+                                    SpaceCount ++;
                                 }
                                 else
                                 {
-                                    ShortNameCheck = 0;
+                                    SpaceCount = 0;
                                 }
 
-                                if ((ShortNameCheck < 3) && (tmpData[iIndex + i + z - 1] != 0))
+                                if ((SpaceCount < 3) && (tmpData[iIndex + i + z - 1] != 0))
                                 {
                                     strMessage += Encoding.ASCII.GetString(tmpData, iIndex + i + z - 1, 1);
                                 }
@@ -950,7 +950,7 @@ namespace CysaVex._0
             }
             return strTmp;
         }
-        private Boolean GetIndentifyInfo()
+        private Boolean GetIdentifyInfo()
         {
             // Opened read/write because ATA pass-through needs both; the handle is closed before
             // the result is checked.
@@ -1165,7 +1165,7 @@ namespace CysaVex._0
             return brst;
         }
 
-        private Boolean SCSIGetIndentifyInfo()
+        private Boolean SCSIGetIdentifyInfo()
         {
             IntPtr drive = Win32API.CreateFile(strPhysical, Win32API.GENERIC_WRITE | Win32API.GENERIC_READ, Win32API.FILE_SHARE_READ | Win32API.FILE_SHARE_WRITE, IntPtr.Zero, Win32API.OPEN_EXISTING, 0, IntPtr.Zero);
 
@@ -1213,10 +1213,10 @@ namespace CysaVex._0
 
             uint Read = 0;
             // Function 0x401 on FILE_DEVICE_CONTROLLER with access 3 is IOCTL_SCSI_PASS_THROUGH.
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
             // The input is only the SCSI_PASS_THROUGH header; the output length covers the data
             // and sense buffers that are written back.
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, (uint)Marshal.SizeOf(ab), out Read, System.IntPtr.Zero);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, (uint)Marshal.SizeOf(ab), out Read, System.IntPtr.Zero);
             Win32API.CloseHandle(drive);
             if (brst)
             {                    
@@ -1267,8 +1267,8 @@ namespace CysaVex._0
             int bufStart = (int)Marshal.OffsetOf(typeof(Win32API.SCSI_PASS_THROUGH_WITH_BUFFERS), "DataBuf");
             uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
             uint Read = 0;
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, length, out Read, System.IntPtr.Zero);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, length, out Read, System.IntPtr.Zero);
             Win32API.CloseHandle(drive);
             if (brst)
             {
@@ -1318,8 +1318,8 @@ namespace CysaVex._0
             uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             uint Read = 0;
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, length, out Read, System.IntPtr.Zero);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, length, out Read, System.IntPtr.Zero);
             Win32API.CloseHandle(drive);
             if (brst)
             {
@@ -1383,10 +1383,10 @@ namespace CysaVex._0
             uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             uint Read = 0;
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
             // Input and output both cover the header and the 512-byte payload, because the data
             // goes out to the drive.
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
             Win32API.CloseHandle(drive);
             return brst;
         }
@@ -1442,8 +1442,8 @@ namespace CysaVex._0
             uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             uint Read = 0;
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, length, out Read, System.IntPtr.Zero);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, (uint)Marshal.SizeOf(typeof(Win32API.SCSI_PASS_THROUGH)), ref ab, length, out Read, System.IntPtr.Zero);
             Win32API.CloseHandle(drive);
             return brst;
         }
@@ -1503,8 +1503,8 @@ namespace CysaVex._0
             uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             uint Read = 0;
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
             Win32API.CloseHandle(drive);
             return brst;
         }
@@ -1559,7 +1559,7 @@ namespace CysaVex._0
             }
             return false;
         }
-        public bool securityEnabel()
+        public bool securityEnabled()
         {
             // Word 128 bit 1: security enabled, meaning a user password is set.
             if ((bIdentify[256] & 0x02) == 0x02)
@@ -1572,7 +1572,7 @@ namespace CysaVex._0
         {
             Boolean brst = false;
             // NVMe drives have no ATA IDENTIFY data here (Refresh leaves bIdentify null on NVMe
-            // paths), so they cannot go through frozen()/securityEnabel() and are wiped through
+            // paths), so they cannot go through frozen()/securityEnabled() and are wiped through
             // diskpart instead.
             if (iInterFace == INTERFACE_NVMe)
             {
@@ -1584,7 +1584,7 @@ namespace CysaVex._0
                 // password step; brst stays false and no erase is attempted on it.
                 if (frozen() == false)
                 {
-                    if (securityEnabel() == false)
+                    if (securityEnabled() == false)
                     {
                         if (iInterFace == INTERFACE_USB)
                         {
@@ -1603,17 +1603,17 @@ namespace CysaVex._0
 
                 }
                 // IDENTIFY is read again after the password step because frozen() and
-                // securityEnabel() look at word 128 in bIdentify, which still holds the state from
+                // securityEnabled() look at word 128 in bIdentify, which still holds the state from
                 // before the password was set.
                 if (brst)
                 {
                     if (iInterFace == INTERFACE_USB)
                     {
-                        brst = SCSIGetIndentifyInfo();
+                        brst = SCSIGetIdentifyInfo();
                     }
                     else
                     {
-                        brst = GetIndentifyInfo();
+                        brst = GetIdentifyInfo();
                     }
                 }
                 if (brst)
@@ -1624,7 +1624,7 @@ namespace CysaVex._0
                     // the erase must directly follow the prepare.
                     if (frozen() == false)
                     {
-                        if (securityEnabel() == true)
+                        if (securityEnabled() == true)
                         {
                             if (iInterFace == INTERFACE_USB)
                             {
@@ -1673,7 +1673,7 @@ namespace CysaVex._0
             return nRet;
         }
 
-        private Boolean GetNVMeIndentifyInfo()
+        private Boolean GetNVMeIdentifyInfo()
         {
             IntPtr drive = Win32API.CreateFile(strPhysical, Win32API.GENERIC_WRITE | Win32API.GENERIC_READ, Win32API.FILE_SHARE_READ | Win32API.FILE_SHARE_WRITE, IntPtr.Zero, Win32API.OPEN_EXISTING, 0, IntPtr.Zero);
 
@@ -1792,7 +1792,7 @@ namespace CysaVex._0
         /// steps and is closed on every exit. dTransferLength is 512 or 4096, and DataBuf is 4096
         /// bytes so both fit.
         /// </summary>
-        private Boolean GetNVMeIndentifyInfoJMicron(uint dTransferLength)
+        private Boolean GetNVMeIdentifyInfoJMicron(uint dTransferLength)
         {
             IntPtr drive = Win32API.CreateFile(strPhysical, Win32API.GENERIC_WRITE | Win32API.GENERIC_READ, Win32API.FILE_SHARE_READ | Win32API.FILE_SHARE_WRITE, IntPtr.Zero, Win32API.OPEN_EXISTING, 0, IntPtr.Zero);
 
@@ -1847,8 +1847,8 @@ namespace CysaVex._0
             uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             uint Read = 0;
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
             if (!brst)
             {
                 Win32API.CloseHandle(drive);
@@ -1885,7 +1885,7 @@ namespace CysaVex._0
             ab.Spt.DataIn = 0x01;
             length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
-            brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
+            brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
             if (brst)
             {
                 bNVMeIdentify = ab.DataBuf;
@@ -1895,7 +1895,7 @@ namespace CysaVex._0
         }
 
         /// <summary>
-        /// The same two-step exchange as GetNVMeIndentifyInfoJMicron, with its own request block
+        /// The same two-step exchange as GetNVMeIdentifyInfoJMicron, with its own request block
         /// and a fixed 512-byte transfer sized for the health log.
         /// </summary>
         private Boolean GetNVMeSmartJMicron()
@@ -1961,8 +1961,8 @@ namespace CysaVex._0
             uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             uint Read = 0;
-            uint returnCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
-            bool brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
+            uint dwControlCode = Win32API.CTL_CODE(Win32API.FILE_DEVICE_CONTROLLER, 0x0401, Win32API.METHOD_BUFFERED, 3);
+            bool brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
             if (!brst)
             {
                 Win32API.CloseHandle(drive);
@@ -1998,7 +1998,7 @@ namespace CysaVex._0
             ab.Spt.DataIn = 0x01;
             length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
-            brst = Win32API.DeviceIoControl(drive, returnCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
+            brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
             if (brst)
             {
                 Console.WriteLine("Get JMicron NVMe SMART");
@@ -2119,9 +2119,9 @@ namespace CysaVex._0
         private Boolean CsmiIoctl(ref Win32API.CSMI_SAS_RAID_CONFIG_BUFFER raidConfigBuf)
         {
             Boolean succeeded = false;
-            byte iSCSPath = 0;
+            byte bPathId = 0;
             // The RAID set index is the SCSI path id of this physical drive.
-            GetScsiAddress(strPhysical, ref iSCSPath);
+            GetScsiAddress(strPhysical, ref bPathId);
             IntPtr hIoCtrlDevice = GetIoCtrlHandleCsmi(SCSIPort);
 
             if (hIoCtrlDevice == new IntPtr(-1))
@@ -2136,7 +2136,7 @@ namespace CysaVex._0
             raidConfigBuf.IoctlHeader.ReturnCode = 0;
             raidConfigBuf.IoctlHeader.Length = BufferSize - (uint)Marshal.SizeOf(typeof(Win32API.SRB_IO_CONTROL));
             
-            raidConfigBuf.Configuration.uRaidSetIndex = iSCSPath;
+            raidConfigBuf.Configuration.uRaidSetIndex = bPathId;
 
             uint Read = 0;
             bool brst = Win32API.DeviceIoControl(hIoCtrlDevice, Win32API.IOCTL_SCSI_MINIPORT, ref raidConfigBuf, BufferSize, ref raidConfigBuf, BufferSize, out Read, System.IntPtr.Zero);
@@ -2173,8 +2173,8 @@ namespace CysaVex._0
             PhyInfo.IoctlHeader.ReturnCode = 0;
             PhyInfo.IoctlHeader.Length = BufferSize - (uint)Marshal.SizeOf(typeof(Win32API.SRB_IO_CONTROL));
 
-            bool bstr = Win32API.DeviceIoControl(hIoCtrlDevice, Win32API.IOCTL_SCSI_MINIPORT, ref PhyInfo, BufferSize, ref PhyInfo, BufferSize, out Read, System.IntPtr.Zero);
-            if (bstr)
+            bool bRet = Win32API.DeviceIoControl(hIoCtrlDevice, Win32API.IOCTL_SCSI_MINIPORT, ref PhyInfo, BufferSize, ref PhyInfo, BufferSize, out Read, System.IntPtr.Zero);
+            if (bRet)
             {
                 brst = true;
             }
@@ -2206,8 +2206,8 @@ namespace CysaVex._0
             passthruBuf.IoctlHeader.ReturnCode = 0;
             passthruBuf.IoctlHeader.Length = BufferSize - (uint)Marshal.SizeOf(typeof(Win32API.SRB_IO_CONTROL));
 
-            bool bstr = Win32API.DeviceIoControl(hIoCtrlDevice, Win32API.IOCTL_SCSI_MINIPORT, ref passthruBuf, BufferSize, ref passthruBuf, BufferSize, out Read, System.IntPtr.Zero);
-            if (bstr)
+            bool bRet = Win32API.DeviceIoControl(hIoCtrlDevice, Win32API.IOCTL_SCSI_MINIPORT, ref passthruBuf, BufferSize, ref passthruBuf, BufferSize, out Read, System.IntPtr.Zero);
+            if (bRet)
             {
                 brst = true;
             }

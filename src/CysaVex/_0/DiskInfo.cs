@@ -84,7 +84,7 @@ namespace CysaVex._0
                             }
                         }
 
-                        tmpComand.ChekInterFace(devce_name);
+                        tmpComand.CheckController(devce_name);
 
                         if (tmpComand.IsRAID == false)
                         {
@@ -238,7 +238,7 @@ namespace CysaVex._0
             Value_SN.Text = tmpComand.SN;
             Value_FW.Text = tmpComand.FW;
             Value_LBA.Text = tmpComand.TotalLBA;
-            Value_TransferMode.Text = tmpComand.TransferModel;
+            Value_TransferMode.Text = tmpComand.TransferMode;
             Value_Interface.Text = tmpComand.Interface;
             Value_Standard.Text = tmpComand.Standard;
             for (int i = 0; i < tmpComand.Features.Count; i++)

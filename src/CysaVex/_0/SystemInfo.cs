@@ -152,7 +152,7 @@ namespace CysaVex._0
                                 if (tmp["Name"] != null) { tmpName = tmp["Name"].ToString(); }
                             }
                         }
-                        tmpATA.ChekInterFace(tmpName);
+                        tmpATA.CheckController(tmpName);
                         // A drive outside RAID is treated as one member, so the loop below runs
                         // exactly once for it.
                         if (!tmpATA.IsRAID) tmpATA.RAID_Device_Count = 1;//沒有使用RAID
