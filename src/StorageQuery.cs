@@ -18,7 +18,7 @@ class StorageQuery
     /// Values are sent as numbers. Scsi through Sd are 1 to 4 implicitly, and the last two members
     /// are pinned explicitly.
     /// </summary>
-    public enum TStroageProtocolType
+    public enum TStorageProtocolType
     {
         ProtocolTypeUnknown = 0x00,
         ProtocolTypeScsi,
@@ -85,7 +85,7 @@ class StorageQuery
     [StructLayout(LayoutKind.Sequential)]
     public struct TStorageProtocolSpecificData // STORAGE_PROTOCOL_SPECIFIC_DATA
     {
-        public TStroageProtocolType ProtocolType;
+        public TStorageProtocolType ProtocolType;
         /// <summary>
         /// Declared as UInt32, so a TStorageProtocolNVMeDataType value needs a cast to go here.
         /// </summary>

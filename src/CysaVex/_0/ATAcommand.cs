@@ -1690,7 +1690,7 @@ namespace CysaVex._0
             // DataType 1 with request value 1 asks for Identify Controller through
             // IOCTL_STORAGE_QUERY_PROPERTY (function 0x500). ProtocolDataOffset counts from the
             // start of the protocol-specific block, so the data lands in Buffer.
-            sqp.ProtocolSpecific.ProtocolType = StorageQuery.TStroageProtocolType.ProtocolTypeNvme;
+            sqp.ProtocolSpecific.ProtocolType = StorageQuery.TStorageProtocolType.ProtocolTypeNvme;
             sqp.ProtocolSpecific.DataType = 1;
             sqp.ProtocolSpecific.ProtocolDataOffset = (ushort)Marshal.SizeOf(typeof(StorageQuery.TStorageProtocolSpecificData));
             sqp.ProtocolSpecific.ProtocolDataLength = 4096;
@@ -1725,7 +1725,7 @@ namespace CysaVex._0
             sqp.Query = new StorageQuery.TStoragePropertyQuery();
             sqp.ProtocolSpecific = new StorageQuery.TStorageProtocolSpecificData();
             sqp.Buffer = new byte[4096];
-            sqp.ProtocolSpecific.ProtocolType = StorageQuery.TStroageProtocolType.ProtocolTypeNvme;
+            sqp.ProtocolSpecific.ProtocolType = StorageQuery.TStorageProtocolType.ProtocolTypeNvme;
             // DataType 2 requests a log page; request value 2 selects the SMART / health
             // information log.
             sqp.ProtocolSpecific.DataType =2;
