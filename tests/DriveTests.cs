@@ -12,7 +12,7 @@ namespace FlashMonitor.Tests
     {
         static string[] Shown(DiskInfo diskInfo)
         {
-            string[] names = { "Value_ModelName", "Value_SN", "Value_FW", "Value_LBA", "Value_TransferMode", "Value_Interface", "Value_Standard", "Value_Celsius", "Value_Fan" };
+            string[] names = { "Value_ModelName", "Value_SN", "Value_FW", "Value_LBA", "Value_TransferMode", "Value_Interface", "Value_Standard", "Value_Celsius", "Value_Fahrenheit" };
             return names.Select(n => Machine.Text(diskInfo, n).Trim())
                 .Concat(Machine.Field<Label[]>(diskInfo, "LB_FeatureA").Select(l => l.Text).Where(t => t != "")).ToArray();
         }
@@ -99,7 +99,7 @@ namespace FlashMonitor.Tests
             Machine.Use("PHYSICALDRIVE0.Temperature=");
             DiskInfo diskInfo = Machine.DiskInfoOn("PLX5A0000001");
             Assert.Equal("--", Machine.Text(diskInfo, "Value_Celsius"));
-            Assert.Equal("--.-", Machine.Text(diskInfo, "Value_Fan"));
+            Assert.Equal("--.-", Machine.Text(diskInfo, "Value_Fahrenheit"));
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace CysaVex._0
         /// </summary>
         public int SelectPartition = -1;
         private CircularProgressBar.CircularProgressBar tmpBar;
-        private Label Value_Fan;
+        private Label Value_Fahrenheit;
         private Label Value_Celsius;
         private Label Value_ModelName;
         private Label Value_SN;
@@ -65,7 +65,7 @@ namespace CysaVex._0
                     try
                     {
                         ATACommand tmpComand = new ATACommand(PelvanexRules);
-                        String devce_name = "";
+                        String controller_name = "";
                         tmpComand.strPhysical = theInstance["DeviceId"].ToString();
                         tmpComand.iInterFace = tmpComand.CheckInterFace(theInstance["DeviceId"].ToString(), theInstance["Model"].ToString(), theInstance["PNPDeviceID"].ToString());
 
@@ -75,16 +75,16 @@ namespace CysaVex._0
                         foreach (ManagementObject related1 in theInstance.GetRelated("Win32_PnPEntity"))
                         {
                             // If several controllers are related, the last one read sets
-                            // ControllerID and devce_name. If none is found, devce_name stays
-                            // empty.
+                            // ControllerID and controller_name. If none is found,
+                            // controller_name stays empty.
                             foreach (ManagementObject related2 in related1.GetRelated("Win32_SCSIController"))
                             {
                                 if (related2["DeviceID"] != null) tmpComand.ControllerID = related2["DeviceID"].ToString();
-                                if (related2["Name"] != null) devce_name = related2["Name"].ToString();
+                                if (related2["Name"] != null) controller_name = related2["Name"].ToString();
                             }
                         }
 
-                        tmpComand.CheckController(devce_name);
+                        tmpComand.CheckController(controller_name);
 
                         if (tmpComand.IsRAID == false)
                         {
@@ -128,7 +128,7 @@ namespace CysaVex._0
                                     // drives come back in a different order.
                                     if (tmpATACommand.SN == SelectDisk.SN)//已經顯示之前選型的資訊
                                     {
-                                        SetDiskInformatoin(tmpATACommand);
+                                        SetDiskInformation(tmpATACommand);
                                         // This is the one-based position of the drive just added.
                                         // It stays 0 when no listed drive matches SelectDisk.
                                         NowDIndex = ATAInfo.Count;
@@ -166,7 +166,7 @@ namespace CysaVex._0
             // No drive qualified, so every field returns to its placeholder and the gauge to 0%.
             if (ATAInfo.Count == 0)
             {
-                Value_Fan.Text = "---";
+                Value_Fahrenheit.Text = "---";
                 Value_Celsius.Text = "--";
                 Value_ModelName.Text = "";
                 Value_SN.Text = "";
@@ -232,7 +232,7 @@ namespace CysaVex._0
         /// Copies one drive's values into the labels. Feature labels past Features.Count are
         /// blanked so text from the previously shown drive does not remain.
         /// </summary>
-        void SetDiskInformatoin(ATACommand tmpComand)
+        void SetDiskInformation(ATACommand tmpComand)
         {
             Value_ModelName.Text = tmpComand.Model;
             Value_SN.Text = tmpComand.SN;
@@ -250,13 +250,13 @@ namespace CysaVex._0
                 LB_FeatureA[i].Text = "";
             }
 
-            Value_Fan.Text = tmpComand.F_Temperature;
+            Value_Fahrenheit.Text = tmpComand.F_Temperature;
             Value_Celsius.Text = tmpComand.C_Temperature;
         }
 
-        public DiskInfo(Panel tmpPanel, Pelvanex tmpSMART)
+        public DiskInfo(Panel tmpPanel, Pelvanex tmpRules)
         {
-            PelvanexRules = tmpSMART;
+            PelvanexRules = tmpRules;
 
             PictureBox Disk = new PictureBox();
             tmpPanel.Controls.Add(Disk);
@@ -298,30 +298,30 @@ namespace CysaVex._0
             CelsiusShap.Location = new Point(Value_Celsius.Location.X + Value_Celsius.Width - 8, Value_Celsius.Location.Y + Value_Celsius.Height - CelsiusShap.Font.Height - 2);
             CelsiusShap.BringToFront();
 
-            PictureBox Fahrenheit = new PictureBox();
-            tmpPanel.Controls.Add(Fahrenheit);
-            Fahrenheit.Size = new Size(1, 15);
-            Fahrenheit.BackColor = Color.FromArgb(223, 223, 223);
-            Fahrenheit.Location = new Point(CelsiusShap.Location.X + CelsiusShap.Width + 10, 31);
+            PictureBox spLTemp = new PictureBox();
+            tmpPanel.Controls.Add(spLTemp);
+            spLTemp.Size = new Size(1, 15);
+            spLTemp.BackColor = Color.FromArgb(223, 223, 223);
+            spLTemp.Location = new Point(CelsiusShap.Location.X + CelsiusShap.Width + 10, 31);
 
-            Value_Fan = new Label();
-            tmpPanel.Controls.Add(Value_Fan);
-            Value_Fan.AutoSize = true;
-            Value_Fan.Text = "84.2";
-            Value_Fan.TextAlign = ContentAlignment.TopRight;
-            Value_Fan.Font = new Font("Arial", 16, FontStyle.Regular);
-            Value_Fan.Location = new Point(Fahrenheit.Location.X + 11, 27);
+            Value_Fahrenheit = new Label();
+            tmpPanel.Controls.Add(Value_Fahrenheit);
+            Value_Fahrenheit.AutoSize = true;
+            Value_Fahrenheit.Text = "84.2";
+            Value_Fahrenheit.TextAlign = ContentAlignment.TopRight;
+            Value_Fahrenheit.Font = new Font("Arial", 16, FontStyle.Regular);
+            Value_Fahrenheit.Location = new Point(spLTemp.Location.X + 11, 27);
 
-            Label FanShap = new Label();
-            tmpPanel.Controls.Add(FanShap);
-            FanShap.AutoSize = true;
-            FanShap.Text = "℉";
-            FanShap.Font = new Font("Arial", 11, FontStyle.Regular);
-            FanShap.TextAlign = ContentAlignment.MiddleLeft;
+            Label FahrenheitShap = new Label();
+            tmpPanel.Controls.Add(FahrenheitShap);
+            FahrenheitShap.AutoSize = true;
+            FahrenheitShap.Text = "℉";
+            FahrenheitShap.Font = new Font("Arial", 11, FontStyle.Regular);
+            FahrenheitShap.TextAlign = ContentAlignment.MiddleLeft;
             // The ℉ sign is placed in the same way, from the width of the sample "84.2". Neither
             // sign moves when the real temperature text changes width.
-            FanShap.Location = new Point(Value_Fan.Location.X + Value_Fan.Width - 8, Value_Fan.Location.Y + Value_Fan.Height - FanShap.Font.Height - 2);
-            FanShap.BringToFront();
+            FahrenheitShap.Location = new Point(Value_Fahrenheit.Location.X + Value_Fahrenheit.Width - 8, Value_Fahrenheit.Location.Y + Value_Fahrenheit.Height - FahrenheitShap.Font.Height - 2);
+            FahrenheitShap.BringToFront();
 
             PictureBox spL = new PictureBox();
             tmpPanel.Controls.Add(spL);
@@ -339,27 +339,27 @@ namespace CysaVex._0
 
             int x = ModelName.Location.X,
                 y = ModelName.Location.Y + 10 + 20;
-            ItemNmaeSet("Model Name:", ref Value_ModelName, new Point(x, y), tmpPanel);
+            ItemNameSet("Model Name:", ref Value_ModelName, new Point(x, y), tmpPanel);
             y += 20;
-            ItemNmaeSet("Serial Number:", ref Value_SN, new Point(x, y), tmpPanel);
+            ItemNameSet("Serial Number:", ref Value_SN, new Point(x, y), tmpPanel);
             y += 20;
-            ItemNmaeSet("Firmware Version:", ref Value_FW, new Point(x, y), tmpPanel);
+            ItemNameSet("Firmware Version:", ref Value_FW, new Point(x, y), tmpPanel);
             y += 20;
-            ItemNmaeSet("Disk Total LBA:", ref Value_LBA, new Point(x, y), tmpPanel);
+            ItemNameSet("Disk Total LBA:", ref Value_LBA, new Point(x, y), tmpPanel);
             y += 20;
-            ItemNmaeSet("Transfer Mode:", ref Value_TransferMode, new Point(x, y), tmpPanel);
+            ItemNameSet("Transfer Mode:", ref Value_TransferMode, new Point(x, y), tmpPanel);
             y += 20;
-            ItemNmaeSet("Interface:", ref Value_Interface, new Point(x, y), tmpPanel);
+            ItemNameSet("Interface:", ref Value_Interface, new Point(x, y), tmpPanel);
             // The slightly larger step gives Standard a little extra space from the row above.
             y += 23;
-            ItemNmaeSet("Standard:", ref Value_Standard, new Point(x, y), tmpPanel);
+            ItemNameSet("Standard:", ref Value_Standard, new Point(x, y), tmpPanel);
 
             //-------------------for partiion--------------------------//
             PictureBox DiscIcon = new PictureBox();
             tmpPanel.Controls.Add(DiscIcon);
             DiscIcon.BackgroundImage = Properties.Resources.info_icon_disc_drive;
             DiscIcon.Size = Properties.Resources.info_icon_disc_drive.Size;
-            // The partition column is positioned from Value_Standard, so ItemNmaeSet for Standard
+            // The partition column is positioned from Value_Standard, so ItemNameSet for Standard
             // must run before this.
             DiscIcon.Location = new Point(Value_Standard.Location.X + Value_Standard.Width + 19, spL.Location.Y + 18);
 
@@ -534,7 +534,7 @@ namespace CysaVex._0
             // These are created last. Refresh and the selection handlers both need ATAInfo and
             // SelectDisk to exist.
             ATAInfo = new List<ATACommand>();
-            SelectDisk = new ATACommand(tmpSMART);
+            SelectDisk = new ATACommand(tmpRules);
         }
 
         /// <summary>
@@ -588,7 +588,7 @@ namespace CysaVex._0
             // drive to CB_DiskList and ATAInfo together and in the same order.
             int x = CB_DiskList.SelectedIndex;
 
-            SetDiskInformatoin(ATAInfo[x]);
+            SetDiskInformation(ATAInfo[x]);
             SelectDisk = ATAInfo[x];//複製選擇的disk資訊
             // Setting -1 makes the first logical disk of the newly chosen drive the selected
             // partition.
@@ -653,7 +653,7 @@ namespace CysaVex._0
         /// <summary>
         /// ref lets the caller's field receive the newly created value label.
         /// </summary>
-        private void ItemNmaeSet(string Name, ref Label tmpLB2, Point tmpLocation, Panel tmpPanel)
+        private void ItemNameSet(string Name, ref Label tmpLB2, Point tmpLocation, Panel tmpPanel)
         {
             Label tmpLB1 = new Label();
             tmpPanel.Controls.Add(tmpLB1);
@@ -666,7 +666,7 @@ namespace CysaVex._0
 
             tmpLB2 = new Label();
             tmpPanel.Controls.Add(tmpLB2);
-            // The long sample text is replaced by SetDiskInformatoin. The fixed 257 by 11 size
+            // The long sample text is replaced by SetDiskInformation. The fixed 257 by 11 size
             // keeps a long value from changing the row layout.
             tmpLB2.Text = "1234567890123456789012345678901234567890";
             tmpLB2.Font = new Font("Arial", 8, FontStyle.Bold);

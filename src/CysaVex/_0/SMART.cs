@@ -39,12 +39,12 @@ namespace CysaVex._0
         /// them in z-order and hides them when shown; keep this add order.
         /// </summary>
         Panel NotCervozdisk;
-        Pelvanex PelvanexSMART;
+        Pelvanex PelvanexRules;
 
 
-        public SMART(Panel tmpPanel, Pelvanex tmpSMART)
+        public SMART(Panel tmpPanel, Pelvanex tmpRules)
         {
-            PelvanexSMART = tmpSMART;
+            PelvanexRules = tmpRules;
 
             NotCervozdisk = new Panel();
             tmpPanel.Controls.Add(NotCervozdisk);
@@ -596,7 +596,7 @@ namespace CysaVex._0
             // as its SMARTS list is null.
             Controller Ctrler = new Controller();
 
-            foreach (Controller tmpCtrler in PelvanexSMART.Controllers)
+            foreach (Controller tmpCtrler in PelvanexRules.Controllers)
             {
 
                 if (tmpCtrler.FW != "")
@@ -616,7 +616,7 @@ namespace CysaVex._0
                 {
                     // Controller-name matches do not break, so a later name match replaces an
                     // earlier one. A later FW match still takes over and stops the loop, which
-                    // makes the order of PelvanexSMART.Controllers significant.
+                    // makes the order of PelvanexRules.Controllers significant.
                     if ((tmpCommand.Controller.IndexOf(tmpCtrler.Value) == 0) && tmpCommand.Controller != "")
                     {
                         Ctrler = tmpCtrler;
