@@ -22,11 +22,10 @@ namespace CysaVex._0
 
         /// <summary>
         /// Chart window of up to MaxPoint health values with their two-part grouping keys. Indices
-        /// 0 to DataCount - 1 are in use, oldest first. The array sizes are a literal 7 and must
-        /// match MaxPoint.
+        /// 0 to DataCount - 1 are in use, oldest first.
         /// </summary>
-        string[] strHealthPoint=new string[7];
-        string[,] strDate=new string[7,2];
+        string[] strHealthPoint=new string[MaxPoint];
+        string[,] strDate=new string[MaxPoint,2];
 
         static int MaxPoint=7;
         PictureBox Bar;
@@ -41,7 +40,7 @@ namespace CysaVex._0
         /// </summary>
         public long DateTicks;
 
-        bool bTest;
+        bool bIniBusy;
         int DataCount;
         /// <summary>
         /// Positions are fixed pixel offsets, many chained from the control placed just before, so
@@ -160,7 +159,7 @@ namespace CysaVex._0
             lbl_tmpPowerCycleCount.Size = new Size(135, 32);
             lbl_tmpPowerCycleCount.Font = new Font("Arial", 11, FontStyle.Regular);
             lbl_tmpPowerCycleCount.ForeColor = Color.FromArgb(121, 121, 121);
-            lbl_tmpPowerCycleCount.Location = new Point((int)lbl_tmpPowerOnHours.Location.X, (int)lbl_tmpPowerOnHours.Location.Y + lbl_tmpPowerOnHours.Height);
+            lbl_tmpPowerCycleCount.Location = new Point(lbl_tmpPowerOnHours.Location.X, lbl_tmpPowerOnHours.Location.Y + lbl_tmpPowerOnHours.Height);
             Value_PowerCycleCount = new Label(); tmpPanel.Controls.Add(Value_PowerCycleCount);
             Value_PowerCycleCount.Text = "666666"; Value_PowerCycleCount.TextAlign = ContentAlignment.BottomRight;
             Value_PowerCycleCount.Size = new Size(80, 32);
@@ -173,7 +172,7 @@ namespace CysaVex._0
             lbl_tmpEraseCount.Size = new Size(135, 32);
             lbl_tmpEraseCount.Font = new Font("Arial", 11, FontStyle.Regular);
             lbl_tmpEraseCount.ForeColor = Color.FromArgb(121, 121, 121);
-            lbl_tmpEraseCount.Location = new Point((int)lbl_tmpPowerOnHours.Location.X, (int)lbl_tmpPowerCycleCount.Location.Y + lbl_tmpPowerCycleCount.Height);
+            lbl_tmpEraseCount.Location = new Point(lbl_tmpPowerOnHours.Location.X, lbl_tmpPowerCycleCount.Location.Y + lbl_tmpPowerCycleCount.Height);
             Value_EraseCount = new Label(); tmpPanel.Controls.Add(Value_EraseCount);
             Value_EraseCount.Text = "666666"; Value_EraseCount.TextAlign = ContentAlignment.BottomRight;
             Value_EraseCount.Size = new Size(80, 32);
@@ -237,7 +236,6 @@ namespace CysaVex._0
                     p.Kill(); break;
                 }
             }
-            return;
         }
         /// <summary>
         /// Exports the current disk's CSV as an .xls through Excel interop. If any step of that
@@ -467,7 +465,7 @@ namespace CysaVex._0
                 // columns run from 42 to 528.
                 int i_tmpUnitW = (PB_Health.Width - 28) / (MaxPoint - 1), i_tmpStartX = i_tmpUnitW * (MaxPoint / 2);
                 i_tmpUnitW = (i_tmpStartX - 40) / (MaxPoint / 2); int i_tmpEndX = i_tmpStartX - i_tmpUnitW * (MaxPoint / 2);
-                Point pfirsrt = new Point(0, 0);
+                Point pPrevious = new Point(0, 0);
                 p_tmp = new Pen(b_tmp, 2);
                 // With fewer than five points, the newest is drawn at the middle column and older
                 // ones step leftwards. From five on, the oldest sits at the left end and newer
@@ -492,9 +490,9 @@ namespace CysaVex._0
                         // Each segment joins the centers of this dot and the previous one; the
                         // first dot has no predecessor.
                         if (i != 0)
-                            gfx_tmp.DrawLine(p_tmp, pfirsrt.X + 7, pfirsrt.Y + 7, i_tmpStartX - i_tmpUnitW * i + 7, f_tmpStart + y + 7);
+                            gfx_tmp.DrawLine(p_tmp, pPrevious.X + 7, pPrevious.Y + 7, i_tmpStartX - i_tmpUnitW * i + 7, f_tmpStart + y + 7);
                         // Kept as the previous dot's top-left corner for the next segment.
-                        pfirsrt = new Point(i_tmpStartX - i_tmpUnitW * i, (int)Math.Round(f_tmpStart + y));
+                        pPrevious = new Point(i_tmpStartX - i_tmpUnitW * i, (int)Math.Round(f_tmpStart + y));
                     }
                 }
                 else
@@ -510,8 +508,8 @@ namespace CysaVex._0
                         else//Day
                             gfx_tmp.DrawString(strDate[i, 0] + "/" + strDate[i, 1], fon_tmp, b_tmp, new PointF(i_tmpEndX + i_tmpUnitW * i - 10, 180));
                         if (i != 0)
-                            gfx_tmp.DrawLine(p_tmp, i_tmpEndX + i_tmpUnitW * i + 7, f_tmpStart + y + 7, pfirsrt.X + 7, pfirsrt.Y + 7);
-                        pfirsrt = new Point(i_tmpEndX + i_tmpUnitW * i, (int)Math.Round(f_tmpStart + y));
+                            gfx_tmp.DrawLine(p_tmp, i_tmpEndX + i_tmpUnitW * i + 7, f_tmpStart + y + 7, pPrevious.X + 7, pPrevious.Y + 7);
+                        pPrevious = new Point(i_tmpEndX + i_tmpUnitW * i, (int)Math.Round(f_tmpStart + y));
                     }                    
                 }
                 #endregion
@@ -652,9 +650,9 @@ namespace CysaVex._0
             {
 
                 // Guards against a nested write while the ini file is open.
-                if (bTest == false)
+                if (bIniBusy == false)
                 {
-                    bTest = true;
+                    bIniBusy = true;
                     // The first line holds "1" or "0". Only when recording is on does the write
                     // add "Today= " with the tick count and "Erase= " with the erase value.
                     StreamWriter sw = new StreamWriter(File.Open(strHealthIniPath, FileMode.Create));
@@ -674,12 +672,12 @@ namespace CysaVex._0
                     {
                         sw.WriteLine("0");
                     }
-                    sw.Close(); bTest = false;
+                    sw.Close(); bIniBusy = false;
                 }
             }
             else
             {
-                bool blHmm = false; DateTicks = 0;gErase="";
+                bool blRecording = false; DateTicks = 0;gErase="";
                 if (File.Exists(strHealthIniPath))
                 {
                     StreamReader sr = new StreamReader(File.Open(strHealthIniPath, FileMode.Open));
@@ -690,7 +688,7 @@ namespace CysaVex._0
                         // names.
                         if (strTmpLine.IndexOf("1") == 0)
                         {
-                            blHmm = true;
+                            blRecording = true;
                         }
                         else
                         {
@@ -699,13 +697,13 @@ namespace CysaVex._0
                             int iSplitIndex = strTmpLine.IndexOf("= ");
                             if (iSplitIndex != -1)
                             {
-                                string strValue = strTmpLine.Substring(0, iSplitIndex);
+                                string strKey = strTmpLine.Substring(0, iSplitIndex);
                                 string strData = strTmpLine.Substring(iSplitIndex + 2);
-                                if (strValue == "Today")
+                                if (strKey == "Today")
                                 {
                                     DateTicks = Convert.ToInt64(strData);
                                 }
-                                else if (strValue == "Erase")
+                                else if (strKey == "Erase")
                                 {
                                     gErase = strData;
                                 }
@@ -714,7 +712,7 @@ namespace CysaVex._0
                     }
                     sr.Close();
                 }
-                if (blHmm)
+                if (blRecording)
                 {
                     // Setting Checked raises CheckedChanged only when the box was unchecked.
                     // That runs the write path, which appends a fresh reading, replaces
@@ -724,8 +722,8 @@ namespace CysaVex._0
                 else
                 {
                     // A disk not recording, or never recorded, clears the box that another disk
-                    // left checked; bTest keeps that from writing this disk's ini.
-                    bTest = true; CK_HMDB.Checked = false; bTest = false;
+                    // left checked; bIniBusy keeps that from writing this disk's ini.
+                    bIniBusy = true; CK_HMDB.Checked = false; bIniBusy = false;
                 }
             }
         }
