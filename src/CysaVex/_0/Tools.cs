@@ -52,11 +52,11 @@ namespace CysaVex._0
         #endregion
 
         /// <summary>
-        /// 1.建立介面
+        /// 建立介面
         /// </summary>
         public Tools(Panel tmpPanel)
         {
-            #region 0.Not Pelvanex Disk頁面
+            #region Not Pelvanex Disk頁面
             NotCervozdisk = new Panel();
             tmpPanel.Controls.Add(NotCervozdisk);
             NotCervozdisk.Size = tmpPanel.Size;
@@ -528,25 +528,25 @@ namespace CysaVex._0
             PB_Start.Location = new Point(Security_Panel.Width - 50 - PB_Start.Width, 25-2);
             PB_Start.Click += new EventHandler(PB_Start_Click);
 
-            Label Security_Waming = new Label();
-            Security_Panel.Controls.Add(Security_Waming);
-            Security_Waming.Height = 18;
-            Security_Waming.Width -= 45;
-            Security_Waming.TextAlign = ContentAlignment.MiddleLeft;
-            Security_Waming.Text = "Waming";
-	        Security_Waming.Font = new Font("Arial",8,FontStyle.Bold);
-			Security_Waming.ForeColor = Color.FromArgb(205, 0, 0);
-            Security_Waming.Location = new Point(Erase_Icon.Location.X, Erase_Icon.Location.Y + Erase_Icon.Height + 7);
+            Label Security_Warning = new Label();
+            Security_Panel.Controls.Add(Security_Warning);
+            Security_Warning.Height = 18;
+            Security_Warning.Width -= 45;
+            Security_Warning.TextAlign = ContentAlignment.MiddleLeft;
+            Security_Warning.Text = "Waming";
+	        Security_Warning.Font = new Font("Arial",8,FontStyle.Bold);
+			Security_Warning.ForeColor = Color.FromArgb(205, 0, 0);
+            Security_Warning.Location = new Point(Erase_Icon.Location.X, Erase_Icon.Location.Y + Erase_Icon.Height + 7);
             
-            Label Security_Waming_Description = new Label();
-            Security_Panel.Controls.Add(Security_Waming_Description);
-            Security_Waming_Description.Height = 36;
-            Security_Waming_Description.Width = 600;
-            Security_Waming_Description.TextAlign = ContentAlignment.MiddleLeft;
-            Security_Waming_Description.Text = "When security erase is performed to the target disk. All its cells would be marked as empty.\nRestarting it to factory default status. Please do not perform such erase to the disk system.";
-	        Security_Waming_Description.Font = new Font("Arial",7,FontStyle.Regular);
-			Security_Waming_Description.ForeColor = Color.FromArgb(121,121,121);
-            Security_Waming_Description.Location = new Point(Security_Waming.Location.X + Security_Waming.Width, Erase_Icon.Location.Y + Erase_Icon.Height + 5);      
+            Label Security_Warning_Description = new Label();
+            Security_Panel.Controls.Add(Security_Warning_Description);
+            Security_Warning_Description.Height = 36;
+            Security_Warning_Description.Width = 600;
+            Security_Warning_Description.TextAlign = ContentAlignment.MiddleLeft;
+            Security_Warning_Description.Text = "When security erase is performed to the target disk. All its cells would be marked as empty.\nRestarting it to factory default status. Please do not perform such erase to the disk system.";
+	        Security_Warning_Description.Font = new Font("Arial",7,FontStyle.Regular);
+			Security_Warning_Description.ForeColor = Color.FromArgb(121,121,121);
+            Security_Warning_Description.Location = new Point(Security_Warning.Location.X + Security_Warning.Width, Erase_Icon.Location.Y + Erase_Icon.Height + 5);      
             #endregion
 
             #region Email功能開關
@@ -571,7 +571,7 @@ namespace CysaVex._0
         }
 
         /// <summary>
-        /// 2.DriverClass的Check Value條件，匯傳入各Value，回傳成文字錯誤訊息
+        /// DriverClass的Check Value條件，匯傳入各Value，回傳成文字錯誤訊息
         /// </summary>
         public string CheckValue(ATACommand tmpATA,ComboBox tmpPartition,string LifeYear,string LifeDay)
         {
@@ -619,24 +619,24 @@ namespace CysaVex._0
                     #region Capacity
                     if (Value_Capacity.Text != "" && tmpPartition.Text != "No Partition")
                     {
-                        UInt64 AllBytes = 0;
-                        UInt64 TotalFreeBytes = 0;
-                        UInt64 TotalUsedBytes = 0;
+                        UInt64 AllFreeBytesToCaller = 0;
+                        UInt64 AllTotalBytes = 0;
+                        UInt64 AllFreeBytes = 0;
                         for (int j = 0; j < tmpPartition.Items.Count; j++)
                         {
                             UInt64 FreeBytesToCaller = 0;
                             UInt64 TotalBytes = 0;
                             UInt64 FreeBytes = 0;
                             Win32API.GetDiskFreeSpaceEx(tmpPartition.Items[j].ToString(), out FreeBytesToCaller, out TotalBytes, out FreeBytes);
-                            AllBytes += FreeBytesToCaller;
-                            TotalFreeBytes += TotalBytes;
-                            TotalUsedBytes += FreeBytes;
+                            AllFreeBytesToCaller += FreeBytesToCaller;
+                            AllTotalBytes += TotalBytes;
+                            AllFreeBytes += FreeBytes;
                         }
-                        UInt64 UsedBytes = TotalFreeBytes - TotalUsedBytes;
-                        TotalUsedBytes = TotalFreeBytes - UsedBytes;
-                        if (TotalUsedBytes < ValueOf(Value_Capacity.Text) * 1024 * 1024 * 1024)
+                        UInt64 UsedBytes = AllTotalBytes - AllFreeBytes;
+                        AllFreeBytes = AllTotalBytes - UsedBytes;
+                        if (AllFreeBytes < ValueOf(Value_Capacity.Text) * 1024 * 1024 * 1024)
                         {
-                            tmp += "DUT's Capacity is under " + (Value_Capacity.Text + "GB (Current is " + ((float)TotalUsedBytes / 1024 / 1024 / 1024).ToString("F") + "GB\r\n");
+                            tmp += "DUT's Capacity is under " + (Value_Capacity.Text + "GB (Current is " + ((float)AllFreeBytes / 1024 / 1024 / 1024).ToString("F") + "GB\r\n");
                         }
                     }
                     #endregion
@@ -711,7 +711,7 @@ namespace CysaVex._0
         }
 
         /// <summary>
-        /// 3.Email功能開關
+        /// Email功能開關
         /// </summary>
         void EditFunctions(bool bEnable)
         {
@@ -795,7 +795,7 @@ namespace CysaVex._0
         }
 
         /// <summary>
-        /// 4.更新IconGroup的面板
+        /// 更新IconGroup的面板
         /// </summary>
         public void Refresh(ATACommand tmpDisk)
         {
@@ -829,7 +829,7 @@ namespace CysaVex._0
         }
 
         /// <summary>
-        /// 5.儲存設定至檔案
+        /// 儲存設定至檔案
         /// </summary>
         void ToolsSaveFile()
         {
@@ -877,32 +877,30 @@ namespace CysaVex._0
                     SaveFile.WriteLine("SMTPS= 0");
                 }
 
-                DateTime dtTime = new DateTime();
-                dtTime = DateTime.Now;
-                SaveFile.WriteLine("date= " + dtTime.Ticks.ToString());
+                SaveFile.WriteLine("date= " + DateTime.Now.Ticks.ToString());
                 SaveFile.Close();
             }
         }
 
         /// <summary>
-        /// 6.讀取檔案資訊，進行初始化
+        /// 讀取檔案資訊，進行初始化
         /// </summary>
         void ToolsReadFile()
         {
-            StreamReader NT;
-            NT = new StreamReader(strSavePath);
+            StreamReader ReadFile;
+            ReadFile = new StreamReader(strSavePath);
             string readTmp;
-            while (NT.EndOfStream == false)
+            while (ReadFile.EndOfStream == false)
             {
-                readTmp = NT.ReadLine();
+                readTmp = ReadFile.ReadLine();
                 if (readTmp != "")
                 {
                     int POS = readTmp.IndexOf("= ");
                     if (POS != -1)
                     {
-                        string IP = readTmp.Substring(0, POS);
+                        string Key = readTmp.Substring(0, POS);
                         string Value = readTmp.Substring(POS + 2);
-                        if (IP == "Alert")
+                        if (Key == "Alert")
                         {
                             if (Value == "1")
                             {
@@ -913,7 +911,7 @@ namespace CysaVex._0
                                 Enable_Alert.Checked = false;
                             }
                         }
-                        else if (IP == "bUseTmpC")
+                        else if (Key == "bUseTmpC")
                         {
                             if (Value == "1")
                             {
@@ -925,35 +923,35 @@ namespace CysaVex._0
                             }
                             ChgTempIcon();
                         }
-                        else if (IP == "TempAbove")
+                        else if (Key == "TempAbove")
                         {
                             Value_TempAbove.Text = Value;
                         }
-                        else if (IP == "TempUnder")
+                        else if (Key == "TempUnder")
                         {
                             Value_TempUnder.Text = Value;
                         }
-                        else if (IP == "Capacity")
+                        else if (Key == "Capacity")
                         {
                             Value_Capacity.Text = Value;
                         }
-                        else if (IP == "Health")
+                        else if (Key == "Health")
                         {
                             Value_Health.Text = Value;
                         }
-                        else if (IP == "LifeYear")
+                        else if (Key == "LifeYear")
                         {
                             Value_LifeYear.Text = Value;
                         }
-                        else if (IP == "LifeDays")
+                        else if (Key == "LifeDays")
                         {
                             Value_LifeDays.Text = Value;
                         }
-                        else if (IP == "Reflash")
+                        else if (Key == "Reflash")
                         {
                             Value_Refresh.Text = Value;
                         }
-                        else if (IP == "ReflashTime")
+                        else if (Key == "ReflashTime")
                         {
                             if (Value == "Days")
                             {
@@ -968,27 +966,27 @@ namespace CysaVex._0
                                 Value_RefreshTime.SelectedIndex = 2;
                             }
                         }
-                        else if (IP == "From")
+                        else if (Key == "From")
                         {
                             Value_From.Text = Value;
                         }
-                        else if (IP == "To")
+                        else if (Key == "To")
                         {
                             Value_To.Text = Value;
                         }
-                        else if (IP == "Host")
+                        else if (Key == "Host")
                         {
                             Value_Host.Text = Value;
                         }
-                        else if (IP == "Port")
+                        else if (Key == "Port")
                         {
                             Value_Port.Text = Value;
                         }
-                        else if (IP == "ID")
+                        else if (Key == "ID")
                         {
                             Value_ID.Text = Value;
                         }
-                        else if (IP == "Password")
+                        else if (Key == "Password")
                         {
                             // A file saved with the password as typed is read as it is.
                             try
@@ -1000,7 +998,7 @@ namespace CysaVex._0
                                 Value_Password.Text = Value;
                             }
                         }
-                        else if (IP == "SMTPS")
+                        else if (Key == "SMTPS")
                         {
                             if (Value == "1")
                             {
@@ -1011,7 +1009,7 @@ namespace CysaVex._0
                                 Enable_SMTPS.Checked = false;
                             }
                         }
-                        else if (IP == "date")
+                        else if (Key == "date")
                         {
                             SaveTicks = long.Parse(Value);
                         }
@@ -1021,11 +1019,11 @@ namespace CysaVex._0
                     }
                 }
             }
-            NT.Close();
+            ReadFile.Close();
         }
 
         /// <summary>
-        /// 7.寄送信件
+        /// 寄送信件
         /// </summary>
         public void SendEmail(bool bTest,string htmlBody)
         {
