@@ -97,15 +97,13 @@ class PCIE_SPEED
     public PCIE_SPEED(string ControllerID)
     {
         // Declarations
-        Guid Gd4d36e97b = new Guid("4d36e97b-e325-11ce-bfc1-08002be10318");
         int DeviceIndex = 0;
 
         // OS
         OSLevelResult = new OSSlotMaxCurrSpeed();
 
-        // Same class GUID as GUID_DEVCLASS_SCSIADAPTER. DIGCF_PRESENT limits the set to devices
-        // currently present.
-        IntPtr DeviceInfoSetHandle = (IntPtr)SetupDiGetClassDevs(ref Gd4d36e97b, 0, IntPtr.Zero, DIGCF_PRESENT);
+        // DIGCF_PRESENT limits the set to devices currently present.
+        IntPtr DeviceInfoSetHandle = SetupDiGetClassDevs(ref GUID_DEVCLASS_SCSIADAPTER, 0, IntPtr.Zero, DIGCF_PRESENT);
         
         bool DeviceExists = false;
         // Runs until SetupDiEnumDeviceInfo returns false past the last index. That final pass
@@ -122,10 +120,10 @@ class PCIE_SPEED
             
                 IntPtr Buffer = Marshal.AllocHGlobal(2048);
                 CM_Get_Device_ID(DeviceInfoData.DevInst, Buffer, 2048, 0);
-                String busQuery1 = Marshal.PtrToStringAuto(Buffer);
+                String DeviceID = Marshal.PtrToStringAuto(Buffer);
                 // The ID string is copied out before the buffer is freed.
                 Marshal.FreeHGlobal(Buffer);
-                choice = (ControllerID == busQuery1);
+                choice = (ControllerID == DeviceID);
 
 
             if (DeviceExists && choice)
@@ -137,42 +135,42 @@ class PCIE_SPEED
                 int requiredSize;
 
                 // Property ids 12 and 11 fill the maximum width and generation, and 10 and 9 the
-                // current ones, whatever the variable names say. A property the device lacks
-                // reads 0, not what the buffer held before.
-                DEVPROPKEY pcieDeviceSpecialproperties_LinkWidth = new DEVPROPKEY();
-                pcieDeviceSpecialproperties_LinkWidth._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
-                pcieDeviceSpecialproperties_LinkWidth._pid = 12;
+                // current ones. A property the device lacks reads 0, not what the buffer held
+                // before.
+                DEVPROPKEY pcieDeviceSpecialproperties_LinkWidthMax = new DEVPROPKEY();
+                pcieDeviceSpecialproperties_LinkWidthMax._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
+                pcieDeviceSpecialproperties_LinkWidthMax._pid = 12;
                 if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_LinkWidth, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    ref pcieDeviceSpecialproperties_LinkWidthMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
                     Marshal.WriteByte(propertyBuffer, 0);
                 byte[] theBytes = new byte[1024];
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 // Only the first byte of each property is kept.
                 OSLevelResult.Maximum.LinkWidth = theBytes[0];
 
-                DEVPROPKEY pcieDeviceSpecialproperties_SpecVersion = new DEVPROPKEY();
-                pcieDeviceSpecialproperties_SpecVersion._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
-                pcieDeviceSpecialproperties_SpecVersion._pid = 11;
+                DEVPROPKEY pcieDeviceSpecialproperties_SpecVersionMax = new DEVPROPKEY();
+                pcieDeviceSpecialproperties_SpecVersionMax._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
+                pcieDeviceSpecialproperties_SpecVersionMax._pid = 11;
                 if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_SpecVersion, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    ref pcieDeviceSpecialproperties_SpecVersionMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
                     Marshal.WriteByte(propertyBuffer, 0);
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 OSLevelResult.Maximum.SpecVersion = theBytes[0];
 
-                DEVPROPKEY pcieDeviceSpecialproperties_LinkWidthMax = new DEVPROPKEY();
-                pcieDeviceSpecialproperties_LinkWidthMax._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
-                pcieDeviceSpecialproperties_LinkWidthMax._pid = 10;
+                DEVPROPKEY pcieDeviceSpecialproperties_LinkWidth = new DEVPROPKEY();
+                pcieDeviceSpecialproperties_LinkWidth._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
+                pcieDeviceSpecialproperties_LinkWidth._pid = 10;
                 if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_LinkWidthMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    ref pcieDeviceSpecialproperties_LinkWidth, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
                     Marshal.WriteByte(propertyBuffer, 0);
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 OSLevelResult.Current.LinkWidth = theBytes[0];
 
-                DEVPROPKEY pcieDeviceSpecialproperties_SpecVersionMax = new DEVPROPKEY();
-                pcieDeviceSpecialproperties_SpecVersionMax._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
-                pcieDeviceSpecialproperties_SpecVersionMax._pid = 9;
+                DEVPROPKEY pcieDeviceSpecialproperties_SpecVersion = new DEVPROPKEY();
+                pcieDeviceSpecialproperties_SpecVersion._guid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
+                pcieDeviceSpecialproperties_SpecVersion._pid = 9;
                 if (!SetupDiGetDevicePropertyW(DeviceInfoSetHandle, ref DeviceInfoData,
-                    ref pcieDeviceSpecialproperties_SpecVersionMax, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
+                    ref pcieDeviceSpecialproperties_SpecVersion, out propertyType, propertyBuffer, 1024, out requiredSize, 0))
                     Marshal.WriteByte(propertyBuffer, 0);
                 Marshal.Copy(propertyBuffer, theBytes, 0, 1024);
                 OSLevelResult.Current.SpecVersion = theBytes[0];
