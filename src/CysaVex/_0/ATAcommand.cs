@@ -172,7 +172,7 @@ namespace CysaVex._0
                 iTmp = INTERFACE_USB;
             }
 
-            if (strModel.ToString().IndexOf("NVMe") >= 0 || strPNPDeviceID.ToString().IndexOf("NVME") >= 0)
+            if (strModel.IndexOf("NVMe") >= 0 || strPNPDeviceID.IndexOf("NVME") >= 0)
             {
                 iTmp = INTERFACE_NVMe;
             }
@@ -184,16 +184,15 @@ namespace CysaVex._0
         /// </summary>
         public void CheckController(String Name)
         {
-            string strName = Name;
-            if (strName == "")
+            if (Name == "")
                 return;
-            if (strName.IndexOf("UAS") >= 0)
+            if (Name.IndexOf("UAS") >= 0)
             {
                 iInterFace = INTERFACE_USB;
             }
             // Under Intel RST, only Intel or NVMe PNP ids keep SCSIPort (and become NVMe); for any
             // other id SCSIPort is cleared, so the CSMI block below is skipped.
-            if (strName.IndexOf("Intel RST") >= 0)
+            if (Name.IndexOf("Intel RST") >= 0)
             {
                 if (gPNPDeviceID.IndexOf("VEN_INTEL") >= 0 || gPNPDeviceID.IndexOf("NVME") >= 0)
                 {
@@ -824,7 +823,7 @@ namespace CysaVex._0
                     }
                     // Health = 1 − erase / PECycle; erase 150 with PECycle 3000 gives "95.00". An
                     // erase count above PECycle shows as "0".
-                    double health = (((double)1 - (double)erase / (double)PECycle));
+                    double health = 1 - (double)erase / PECycle;
                     if (health >= 0)
                         Health = (health * 100).ToString("F");
                     else
@@ -1205,11 +1204,8 @@ namespace CysaVex._0
             ab.Spt.Cdb[11] = 0x00;
             ab.Spt.Cdb[12] = 0x00;
             ab.Spt.Cdb[13] = 0x40;                          //driver header
-            ab.Spt.Cdb[14] = 0xEC;                          //IDENTIFY DEVICE
+            ab.Spt.Cdb[14] = Win32API.SMART_IDENTIFY;
             ab.Spt.Cdb[15] = 0x00;
-
-            int bufStart = (int)Marshal.OffsetOf(typeof(Win32API.SCSI_PASS_THROUGH_WITH_BUFFERS), "DataBuf");
-            uint length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             uint Read = 0;
             // Function 0x401 on FILE_DEVICE_CONTROLLER with access 3 is IOCTL_SCSI_PASS_THROUGH.
@@ -1527,7 +1523,7 @@ namespace CysaVex._0
             p.StandardInput.WriteLine("exit");
             // Output is drained before WaitForExit so diskpart cannot block on a full redirected
             // stdout pipe.
-            string strOutput = p.StandardOutput.ReadToEnd();
+            p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             SafeFileHandle drive = null;
             try
@@ -1829,7 +1825,7 @@ namespace CysaVex._0
             ab.Spt.Cdb[11] = 0x00;
 
             // Direction 0 is data-out for the request step; the reply step sets 1, data-in.
-            ab.Spt.DataIn = 0x00;
+            ab.Spt.DataIn = Win32API.SCSI_IOCTL_DATA_OUT;
 
             ab.DataBuf = new byte[4096];
             for (uint i = 0; i < ab.Spt.DataTransferLength; i++)
@@ -1882,7 +1878,7 @@ namespace CysaVex._0
             ab.Spt.Cdb[10] = 0x00;
             ab.Spt.Cdb[11] = 0x00;
 
-            ab.Spt.DataIn = 0x01;
+            ab.Spt.DataIn = Win32API.SCSI_IOCTL_DATA_IN;
             length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
@@ -1934,7 +1930,7 @@ namespace CysaVex._0
             ab.Spt.Cdb[10] = 0x00;
             ab.Spt.Cdb[11] = 0x00;
 
-            ab.Spt.DataIn = 0x00;
+            ab.Spt.DataIn = Win32API.SCSI_IOCTL_DATA_OUT;
 
             ab.DataBuf = new byte[4096];
             for (uint i = 0; i < ab.Spt.DataTransferLength; i++)
@@ -1995,7 +1991,7 @@ namespace CysaVex._0
             ab.Spt.Cdb[10] = 0x00;
             ab.Spt.Cdb[11] = 0x00;
 
-            ab.Spt.DataIn = 0x01;
+            ab.Spt.DataIn = Win32API.SCSI_IOCTL_DATA_IN;
             length = (uint)(bufStart + ab.Spt.DataTransferLength);
 
             brst = Win32API.DeviceIoControl(drive, dwControlCode, ref ab, length, ref ab, length, out Read, System.IntPtr.Zero);
@@ -2363,7 +2359,7 @@ namespace CysaVex._0
             //
             // Issue identify, controller (CDW10.CNS = 01)
             //
-            passThrough.Payload.Cmd.NSID = (uint)0;
+            passThrough.Payload.Cmd.NSID = 0;
             passThrough.Payload.Cmd.CDW10 = 0x01;
 
             if (Win32API.DeviceIoControl(drive, Win32API.IOCTL_SCSI_MINIPORT, ref passThrough, (uint)Marshal.SizeOf(passThrough), ref passThrough, (uint)Marshal.SizeOf(passThrough), out Read, System.IntPtr.Zero) == false)
