@@ -13,7 +13,7 @@ namespace CysaVex._0
         public string strBIOS;
         public string strProcessor;
         public string strOS;
-        public string strPhysicalMomory;
+        public string strPhysicalMemory;
         public string strSATADriver;
 
         public SystemDetails()
@@ -22,7 +22,7 @@ namespace CysaVex._0
             strBIOS = Read("Win32_BIOS", "Manufacturer", "SMBIOSBIOSVersion");
             strProcessor = Read("Win32_Processor", "Name");
             strOS = Read("Win32_OperatingSystem", "Caption");
-            strPhysicalMomory = (Convert.ToDouble(Read("Win32_ComputerSystem", "TotalPhysicalMemory")) / 1024 / 1024 / 1024).ToString("F") + " GB";
+            strPhysicalMemory = (Convert.ToDouble(Read("Win32_ComputerSystem", "TotalPhysicalMemory")) / 1024 / 1024 / 1024).ToString("F") + " GB";
             strSATADriver = Read("Win32_IDEController", "Name");
         }
 

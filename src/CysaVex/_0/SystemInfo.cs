@@ -19,21 +19,21 @@ namespace CysaVex._0
         public SystemInfo(Panel tmpPanel, SystemDetails tmpInfo, Pelvanex tmpPelvanex)
         {
             PelvanexRules = tmpPelvanex;
-            var label2 = new Label();
-            tmpPanel.Controls.Add(label2);
+            var L_SystemDetails = new Label();
+            tmpPanel.Controls.Add(L_SystemDetails);
             ////設定物件
-            label2.Text = "System Details";
-            label2.Width = label2.Width * 2;
-            label2.Font = new Font("Arial", 12, FontStyle.Bold);
-            label2.Height = label2.Font.Height;
-            label2.ForeColor = Color.FromArgb(3, 80, 141);
-            label2.Location = new Point(63, 31);
+            L_SystemDetails.Text = "System Details";
+            L_SystemDetails.Width = L_SystemDetails.Width * 2;
+            L_SystemDetails.Font = new Font("Arial", 12, FontStyle.Bold);
+            L_SystemDetails.Height = L_SystemDetails.Font.Height;
+            L_SystemDetails.ForeColor = Color.FromArgb(3, 80, 141);
+            L_SystemDetails.Location = new Point(63, 31);
 
             DGV_SystemInfo = new DataGridView();
             tmpPanel.Controls.Add(DGV_SystemInfo);
             ////設定物件
             DGV_SystemInfo.Size = new System.Drawing.Size(647, 360);
-            DGV_SystemInfo.Location = new Point(63, label2.Location.Y + 38);
+            DGV_SystemInfo.Location = new Point(63, L_SystemDetails.Location.Y + 38);
             DGV_SystemInfo.BackgroundColor = Color.White;
             DGV_SystemInfo.AllowDrop = true;
             DGV_SystemInfo.RowHeadersVisible = false;
@@ -60,7 +60,7 @@ namespace CysaVex._0
             Dr_NEW[0] = "OS"; Dr_NEW[1] = tmpInfo.strOS;
             Source.Rows.Add(Dr_NEW);
             Dr_NEW = Source.NewRow();
-            Dr_NEW[0] = "Physical memory"; Dr_NEW[1] = tmpInfo.strPhysicalMomory;
+            Dr_NEW[0] = "Physical memory"; Dr_NEW[1] = tmpInfo.strPhysicalMemory;
             Source.Rows.Add(Dr_NEW);
             Dr_NEW = Source.NewRow();
             Dr_NEW[0] = "SATA Driver"; Dr_NEW[1] = tmpInfo.strSATADriver;
@@ -124,9 +124,6 @@ namespace CysaVex._0
                     // that drive; the rest are still listed.
                     try
                     {
-                        //取得SSD清單
-                        var ID = Device["DeviceId"].ToString();
-
                         //開始找ATA
                         ATACommand tmpATA = new ATACommand(PelvanexRules);
                         tmpATA.strPhysical = Device["DeviceId"].ToString();
