@@ -116,7 +116,7 @@ namespace FlashMonitor.Tests
             next.Refresh(disk);
             Assert.True(next.Enable_Alert.Checked);
             Assert.Equal("158", next.Value_TempAbove.Text);
-            Assert.False(next.bUseTmpC);
+            Assert.False(next.bUseTempC);
 
             // The password is saved protected, and a file saved with it as typed still reads.
             Assert.Equal("mail pass 7", Machine.Text(next, "Value_Password"));

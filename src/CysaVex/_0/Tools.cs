@@ -25,7 +25,7 @@ namespace CysaVex._0
         public CheckBox Enable_Alert = new CheckBox();
         private PictureBox PB_Edit = new PictureBox();
         private PictureBox PB_Save = new PictureBox();
-        public bool bUseTmpC = true;
+        public bool bUseTempC = true;
         private PictureBox PB_TempC = new PictureBox();
         private PictureBox PB_TempF = new PictureBox();
         public TextBox Value_TempAbove = new TextBox();
@@ -582,7 +582,7 @@ namespace CysaVex._0
                 {
                     if (Value_TempAbove.Text != "")
                     {
-                        if (bUseTmpC == true)
+                        if (bUseTempC == true)
                         {
                             if (ValueOf(tmpATA.C_Temperature) > ValueOf(Value_TempAbove.Text))
                             {
@@ -600,7 +600,7 @@ namespace CysaVex._0
 
                     if (Value_TempUnder.Text != "")
                     {
-                        if (bUseTmpC == true)
+                        if (bUseTempC == true)
                         {
                             if (ValueOf(tmpATA.C_Temperature) < ValueOf(Value_TempUnder.Text))
                             {
@@ -844,7 +844,7 @@ namespace CysaVex._0
                 {
                     SaveFile.WriteLine("Alert= 0");
                 }
-                if (bUseTmpC == true)
+                if (bUseTempC == true)
                 {
                     SaveFile.WriteLine("bUseTmpC= 1");
                 }
@@ -915,11 +915,11 @@ namespace CysaVex._0
                         {
                             if (Value == "1")
                             {
-                                bUseTmpC = true;
+                                bUseTempC = true;
                             }
                             else
                             {
-                                bUseTmpC = false;
+                                bUseTempC = false;
                             }
                             ChgTempIcon();
                         }
@@ -1163,7 +1163,7 @@ namespace CysaVex._0
 
         void ChgTempIcon()
         {
-            if (bUseTmpC == true)
+            if (bUseTempC == true)
             {
                 PB_TempC.BackgroundImage = Properties.Resources.temp_c_on;
                 PB_TempF.BackgroundImage = Properties.Resources.temp_f_off;
@@ -1177,13 +1177,13 @@ namespace CysaVex._0
 
         private void PB_TempF_Click(object sender, EventArgs e)
         {
-            bUseTmpC = false;
+            bUseTempC = false;
             ChgTempIcon();
         }
 
         private void PB_TempC_Click(object sender, EventArgs e)
         {
-            bUseTmpC = true;
+            bUseTempC = true;
             ChgTempIcon();
         }
 
